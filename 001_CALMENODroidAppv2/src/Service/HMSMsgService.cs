@@ -1,0 +1,34 @@
+using Android.App;
+using Android.Content;
+using Android.Net;
+using AndroidX.Core.App;
+using Huawei.Hms.Push;
+
+namespace CALMENO.DroidApp.v2.Service
+{
+    [Android.App.Service(Exported = true, Name = "com.example.shopapp.HMSMsgService")]
+    [IntentFilter(new[] { "com.huawei.push.action.MESSAGING_EVENT" })]
+    public class HMSMessaging : HmsMessageService
+    {
+        // Must match the receiver's intent filter action below.
+        static readonly string HMS_ACTION = "com.example.shopapp.hmsaction";
+
+        // Relays the data as a broadcast instead of posting a notification itself.
+        public override void OnMessageReceived(RemoteMessage message)
+        {
+            Intent intent = new Intent(HMS_ACTION);
+            intent.PutExtra("msg", message.Data);
+            SendBroadcast(intent);
+        }
+    }
+    [BroadcastReceiver(Enabled =true,Exported =true)]
+    [IntentFilter(new[] {"com.example.shopapp.hmsaction"})]
+    public class MyBroadcastReceiver : BroadcastReceiver
+    {
+        // The relayed broadcast is received but currently produces no effect.
+        public override void OnReceive(Context context, Intent intent)
+        {
+            
+        }
+    }
+}
