@@ -233,7 +233,7 @@ namespace CALMENO.StoreRepository
 			var ret = Search.GetSearchByString(query);
 			if (ret != null)
 				return ret;
-			ret = await Catalog.GetSearchedProducts(query);
+			ret = await Catalog.GetSearchedProducts(query, true);
 			if (ret != null && ret.Any())
 				Search.SetSearchResult(query, ret);
 			return ret;
