@@ -114,7 +114,7 @@ namespace CALMENO.DroidApp.v2
             App.REST = new CALMENO.RestLibrary.RESTClient(App.Log);
             App.Store = new CALMENO.StoreRepository.Store(App.Log, App.REST, $"Android App v{Xamarin.Essentials.VersionTracking.CurrentVersion}",
                 System.IO.Path.GetTempPath(), newToken);
-            App.Device = new Device(DeviceType.Android, App.Log, App.REST);
+            App.Device = new CALMENO.StoreRepository.Device(DeviceType.Android, App.Log, App.REST);
             
             App.Geocoding = new GeocodingSerive(App.Log, App.REST);
             

@@ -285,6 +285,17 @@ namespace CALMENO.StoreRepository
 			}
 		}
 
+		/// <summary>
+		/// The orders not yet completed or cancelled.
+		/// </summary>
+		public int ActiveUserOrdersCount
+		{
+			get
+			{
+				return Profile.UserLastOrders.Count(o => o.status != OrderStatus.Complete && o.status != OrderStatus.Canceled);
+			}
+		}
+
 		public List<UserTextMessage> UserMessages
 		{
 			get

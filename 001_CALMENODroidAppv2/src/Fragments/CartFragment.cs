@@ -181,7 +181,7 @@ namespace CALMENO.DroidApp.v2.Fragments
         private void Initalize()
         {
             clearCartBtn.SetParams("УДАЛИТЬ ВСЕ", "\uf1f8",
-                (() => { }), true,"#646464","#646464",textSize:13);
+                (() => { }), true,"#646464","#646464",fontsize:13);
             cartTableRV.SetLayoutManager(new LinearLayoutManager(Activity));
           
             cartTableRV.NestedScrollingEnabled = false;
@@ -207,7 +207,7 @@ namespace CALMENO.DroidApp.v2.Fragments
             resultSum = view.FindViewById<TextView>(Resource.Id.cart_resultsum);
             checkoutBtn = view.FindViewById<InfoButtonView>(Resource.Id.cart_checkoutview);
             checkoutBtn.SetParams("Оформить заказ", () =>
-                ParentActivity.ReplaceFragment(FragmentType.Checkout));
+                ParentActivity.ReplaceFragment(FragmentType.Checkout, null));
         }
 
         private void SetContent()
@@ -257,7 +257,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                     });
                 }, id =>
                 {
-                    App.Store.RemoveFromCartById(id);
+                    App.Store.RemoveFromCartById(id, 1);
                     GUI.UpdateBadge();
                     // When the last row is removed, the screen switches to the prompt and the
                     // table is not redrawn.
@@ -343,7 +343,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                         SetBlocks();
                         SetDynamicTexts();
                     }),
-                    descriptionText: "Подарок за бонусы");
+                    title: "Подарок за бонусы");
                 return;
 
             }
@@ -409,8 +409,8 @@ namespace CALMENO.DroidApp.v2.Fragments
                                 });
                             modal.Show(ParentActivity.SupportFragmentManager, modal.Tag);
                         }),
-                        descriptionText: "Подарок по промокоду",
-                        editText: "\uf0ec");
+                        title: "Подарок по промокоду",
+                        icon: "\uf0ec");
 
                     promocodeGiftBlock.Visibility = ViewStates.Visible;
                     return;

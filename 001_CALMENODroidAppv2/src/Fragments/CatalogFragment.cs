@@ -194,7 +194,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                 var p = App.Store.GetProductById(i);
                 AddToCart(i, p.Name, p.IsCertificate);
             }, (i) => {
-                App.Store.RemoveFromCartById(i, source: 1);
+                App.Store.RemoveFromCartById(i, 1);
                 GUI.UpdateBadge();
             },
             (s, n) => {

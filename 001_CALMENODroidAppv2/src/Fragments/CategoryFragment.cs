@@ -6,6 +6,7 @@ using AndroidX.RecyclerView.Widget;
 using CALMENO.ClassLibrary;
 using CALMENO.ClassLibrary.Enums;
 using CALMENO.DroidApp.v2.Adapters;
+using CALMENO.DroidApp.v2.Classes;
 using CALMENO.DroidApp.v2.Fragments.Base;
 using CALMENO.DroidApp.v2.Modals;
 using CALMENO.DroidApp.v2.Static;
@@ -81,7 +82,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                 AddToCart(i, p.Name, p.IsCertificate);
             }, (i) =>
             {
-                App.Store.RemoveFromCartById(i, source: 1);
+                App.Store.RemoveFromCartById(i, 1);
                 GUI.UpdateBadge();
             },
             (s, n) => {

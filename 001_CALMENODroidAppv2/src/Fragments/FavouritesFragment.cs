@@ -84,21 +84,21 @@ namespace CALMENO.DroidApp.v2.Fragments
             }
 
             productsAdapter = new ProductsRowAdapter(products,
-                onItemClick: (i) =>
+                clickAction: (i) =>
                 {
                     ParentActivity.ReplaceFragment(FragmentType.Product, i);
                 },
-                onAddToCart: (i) =>
+                addToCartAction: (i) =>
                 {
                     Product p = App.Store.GetProductById(i);
                     AddToCart(i, p.Name, p.IsCertificate, () => { });
                 },
-                onRemoveFromCart: (i) =>
+                removeFromCartAction: (i) =>
                 {
-                    App.Store.RemoveFromCartById(i);
+                    App.Store.RemoveFromCartById(i, 1);
                     GUI.UpdateBadge();
                 },
-                onAddToFavourite: (s, n) =>
+                addremFavAction: (s, n) =>
                 {
                     AddRemoveFavourite(s, n, () => 
                     {

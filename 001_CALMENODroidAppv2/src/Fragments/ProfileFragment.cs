@@ -2,6 +2,7 @@ using AndroidX.CardView.Widget;
 using AndroidX.RecyclerView.Widget;
 
 using CALMENO.ClassLibrary;
+using Enums = CALMENO.ClassLibrary.Enums;
 using CALMENO.DroidApp.v2.Adapters;
 using CALMENO.DroidApp.v2.Classes;
 using CALMENO.DroidApp.v2.Fragments.Base;
@@ -277,7 +278,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                                                               modal.Show(ParentActivity.SupportFragmentManager, modal.Tag);
                                                           }
 
-                                                      });
+                                                      }, null);
                                                   });
                                             }
                                             break;

@@ -9,7 +9,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
 using CALMENO.ClassLibrary;
 using CALMENO.DroidApp.v2.Adapters;
-using CALMENO.DroidApp.v2.CurrencyItems;
 using CALMENO.DroidApp.v2.Modals.Base;
 using CALMENO.DroidApp.v2.Static;
 using CALMENO.DroidApp.v2.Views;

@@ -36,7 +36,7 @@ namespace CALMENO.DroidApp.v2.Modals
         AuthorizationState authState;
         Action<AuthorizationState> stateChangeAction;
 
-        public AuthModal(string title, Action afterAuthAction, AuthorizationState authState, Action<AuthorizationState> stateChangeAction) : base("Auth", title, true, false, height: 120)
+        public AuthModal(string title, Action afterAuthAction, AuthorizationState authState, Action<AuthorizationState> stateChangeAction) : base("Auth", title, true, false, verticalOffset: 120)
         {
             this.afterAuthAction = afterAuthAction;
             this.stateChangeAction = stateChangeAction;

@@ -44,13 +44,13 @@ namespace CALMENO.DroidApp.v2.Modals
             var content = Inflater.Inflate(Resource.Layout.modal_changecontacts, Container, false);
 
             FormInputView nameform = content.FindViewById<FormInputView>(Resource.Id.cc_modal_changecontacts_name);
-            nameform.SetParams("Ваше имя", "Как к вам обращаться", InputTypes.TextVariationPersonName, 3, 100);
+            nameform.SetParams("Ваше имя", "Как к вам обращаться", 0, 3, 100);
             // The placeholder profile values are shown as an empty field, so they are never sent
             // back as if the user had typed them.
             nameform.Value = App.Store.Profile.UserName != "Аноним" ? App.Store.Profile.UserName : string.Empty;
 
             FormInputView emailform = content.FindViewById<FormInputView>(Resource.Id.cc_modal_changecontacts_email);
-            emailform.SetParams("Адрес электронной почты", "Введите ваш адрес E-Mail", InputTypes.TextVariationEmailAddress, 5, 50);
+            emailform.SetParams("Адрес электронной почты", "Введите ваш адрес E-Mail", 4, 5, 50);
             emailform.Value = App.Store.Profile.UserEmail != "Не задан" ? App.Store.Profile.UserEmail : string.Empty;
 
             if (setBD)

@@ -34,7 +34,6 @@ using static Com.Mapbox.Mapboxsdk.Style.Layers.PropertyFactory;
 using Feature = CALMENO.DroidApp.v2.Classes.Feature;
 using Geometry = CALMENO.DroidApp.v2.Classes.Geometry;
 using CALMENO.ClassLibrary.Enums;
-using CALMENO.DroidApp.v2.Extentions;
 using Button = AndroidX.AppCompat.Widget.AppCompatButton;
 
 namespace CALMENO.DroidApp.v2.Modals

@@ -66,7 +66,7 @@ namespace CALMENO.DroidApp.v2.Views
         /// The colour must be a string Color.ParseColor accepts, such as "#RRGGBB", or the call
         /// throws; a null action makes clicks do nothing.
         /// </summary>
-        public void SetParams(string title,string value,Action action,string valuecolor= "#212121")
+        public void SetParams(string title,string value,Action action = null,string valuecolor= "#212121")
         {
             titleTV.Text = title;
             valueTV.Text = value;

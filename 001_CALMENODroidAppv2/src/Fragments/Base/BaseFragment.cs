@@ -14,7 +14,6 @@ using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
 using CALMENO.ClassLibrary;
 using CALMENO.ClassLibrary.Enums;
-using CALMENO.DroidApp.v2.Activities;
 using CALMENO.DroidApp.v2.Modals;
 using CALMENO.DroidApp.v2.Modals.Base;
 using CALMENO.DroidApp.v2.Static;
@@ -618,7 +617,7 @@ namespace CALMENO.DroidApp.v2.Fragments.Base
         /// cart already holds anything non-digital. The badge and afteraddaction update only when
         /// the add succeeds; showAlert is ignored.
         /// </summary>
-        public void AddToCart(int productId,string productName, bool digital, Action afteraddaction, bool showAlert)
+        public void AddToCart(int productId,string productName, bool digital, Action afteraddaction = null, bool showAlert = false)
         {
             if (App.DemoMode)
             {
@@ -632,7 +631,7 @@ namespace CALMENO.DroidApp.v2.Fragments.Base
                 }
                 else
                 {
-                    if (App.Store.AddToCartById(productId))
+                    if (App.Store.AddToCartById(productId, 1))
                     {
                             GUI.UpdateBadge();
                             if(afteraddaction != null)
