@@ -199,6 +199,8 @@ namespace CALMENO.DroidApp.v2
 
         async Task InitialCityByProfile()
         {
+            // The city list must be in before a city is set, since SetCity reads the city's record.
+            await App.Store.SyncCitys();
             // A saved user token is applied to the REST client before SyncUser, so that call is
             // made as the signed-in user.
             if (Preferences.ContainsKey("UserToken"))
@@ -291,12 +293,12 @@ namespace CALMENO.DroidApp.v2
             // finish first.
             var syncTasks = new Task[]
             {
-                Task.Factory.StartNew(async () => await App.Store.SyncProducts()),
-                Task.Factory.StartNew(async () => await App.Store.SyncCitys()),
-                Task.Factory.StartNew(async () => await InitialCityByProfile()),
-                Task.Factory.StartNew(async () => await App.Store.SyncBanners()),
-                Task.Factory.StartNew(async () => await App.Store.GetBannersForCity(false)),
-                Task.Factory.StartNew(async () => await App.Store.SyncCompanyInfo())
+                Task.Run(async () => await App.Store.SyncProducts()),
+                Task.Run(async () => await App.Store.SyncCitys()),
+                Task.Run(async () => await InitialCityByProfile()),
+                Task.Run(async () => await App.Store.SyncBanners()),
+                Task.Run(async () => await App.Store.GetBannersForCity(false)),
+                Task.Run(async () => await App.Store.SyncCompanyInfo())
             };
 
             // The continuation runs once every entry in syncTasks has completed. It copies the
@@ -318,7 +320,16 @@ namespace CALMENO.DroidApp.v2
 
             // This blocks the calling thread. AsyncLoader therefore runs InitialSync inside
             // Task.Run, which keeps the wait off the UI thread.
-            Task.WaitAll(syncTasks);
+            try
+            {
+                Task.WaitAll(syncTasks);
+            }
+            catch (AggregateException e)
+            {
+                // A sync that failed (the city can't be set without the city list) leaves its
+                // data missing, which SyncAnyNeed reports to the loader.
+                App.Log.LogError($"Initial sync failed: {e.InnerException?.Message}");
+            }
         }
     }
 }

@@ -32,6 +32,11 @@ namespace CALMENO.Tests
 
         public ServerState State { get; private set; }
 
+        public string Url
+        {
+            get { return _app.Urls.First(); }
+        }
+
         public async Task InitializeAsync()
         {
             (_app, State) = await Program.StartAsync("http://127.0.0.1:0");
@@ -46,7 +51,7 @@ namespace CALMENO.Tests
 
         public RESTClient Client(string token = null)
         {
-            Environment.SetEnvironmentVariable("CALMENO_API_URL", _app.Urls.First());
+            Environment.SetEnvironmentVariable("CALMENO_API_URL", Url);
             return new RESTClient(Parts.Log) { Token = token };
         }
 

@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Android.Views;
+using CALMENO.DroidApp.v2;
+using StandIn;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace CALMENO.Tests
+{
+    /// <summary>
+    /// The app started through the host against a store server of its own, and what a user does
+    /// on its screens: find a view, set its text, click it, and wait for what follows.
+    /// </summary>
+    public class AppFixture : ServerFixture
+    {
+        /// <summary>
+        /// Starts the app as its launcher does, signed in when a token is given, and waits for the
+        /// main screen with its first fragment.
+        /// </summary>
+        public MainActivity Start(string token = null, string link = null)
+        {
+            Environment.SetEnvironmentVariable("CALMENO_API_URL", Url);
+            Preferences.Set("UserToken", token);
+            var mark = Runtime.Lines.Count;
+            AndroidHost.Program.Start(link);
+            WaitFor(() => Runtime.CurrentActivity is MainActivity && Runtime.Lines.Skip(mark).Any(l => l.StartsWith("fragment ")));
+            return (MainActivity)Runtime.CurrentActivity;
+        }
+
+        /// <summary>
+        /// Waits up to ten seconds for the condition, tested on the UI thread.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !Runtime.Invoke(condition); i++)
+                Thread.Sleep(50);
+            Assert.True(Runtime.Invoke(condition));
+        }
+
+        /// <summary>
+        /// Waits for a line the app shows that holds the text, printed after the mark.
+        /// </summary>
+        public static string WaitForLine(int mark, string text)
+        {
+            WaitFor(() => Runtime.Lines.Skip(mark).Any(l => l.Contains(text)));
+            return Runtime.Lines.Skip(mark).First(l => l.Contains(text));
+        }
+
+        /// <summary>
+        /// The view with the id in the newest dialog or sheet that holds one, else on the screen.
+        /// </summary>
+        public static T Find<T>(int id) where T : View
+        {
+            return Runtime.Invoke(() => (T)(Runtime.Dialogs.Reverse().Select(d => d.FindViewById(id)).FirstOrDefault(v => v != null)
+                ?? Runtime.CurrentActivity.FindViewById(id)));
+        }
+
+        public static void Click(int id)
+        {
+            Runtime.Invoke(() => Find<View>(id).PerformClick());
+        }
+    }
+}
