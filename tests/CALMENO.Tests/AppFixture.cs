@@ -1,7 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Android.Content;
 using Android.Views;
+using Android.Widget;
+using AndroidX.AppCompat.App;
+using AndroidX.RecyclerView.Widget;
+using Google.Android.Material.BottomNavigation;
 using CALMENO.DroidApp.v2;
 using StandIn;
 using Xamarin.Essentials;
@@ -13,7 +18,7 @@ namespace CALMENO.Tests
     /// The app started through the host against a store server of its own, and what a user does
     /// on its screens: find a view, set its text, click it, and wait for what follows.
     /// </summary>
-    public class AppFixture : ServerFixture
+    public partial class AppFixture : ServerFixture
     {
         /// <summary>
         /// Starts the app as its launcher does, signed in when a token is given, and waits for the
@@ -60,6 +65,55 @@ namespace CALMENO.Tests
         public static void Click(int id)
         {
             Runtime.Invoke(() => Find<View>(id).PerformClick());
+        }
+
+        /// <summary>
+        /// Types the text into the view with the id, or into the first edit box inside it (the
+        /// app's own input views hold one).
+        /// </summary>
+        public static void Type(int id, string text)
+        {
+            Runtime.Invoke(() =>
+            {
+                var view = Find<View>(id);
+                var edit = view as EditText ?? Descendants(view).OfType<EditText>().First();
+                edit.Text = text;
+            });
+        }
+
+        /// <summary>
+        /// The row at the index of the list with the id.
+        /// </summary>
+        public static View Row(int listId, int index)
+        {
+            return Runtime.Invoke(() => Find<RecyclerView>(listId).GetChildAt(index));
+        }
+
+        /// <summary>
+        /// Presses a button of the newest alert dialog.
+        /// </summary>
+        public static void Press(DialogButtonType button)
+        {
+            Runtime.Invoke(() => ((AlertDialog)Runtime.Dialogs.Last(d => d is AlertDialog)).GetButton((int)button).PerformClick());
+        }
+
+        /// <summary>
+        /// Opens a tab of the bottom navigation, as a tap on it does.
+        /// </summary>
+        public static void Tab(int itemId)
+        {
+            Runtime.Invoke(() => Find<BottomNavigationView>(Resource.Id.navigation).SelectedItemId = itemId);
+        }
+
+        static System.Collections.Generic.IEnumerable<View> Descendants(View view)
+        {
+            var group = view as ViewGroup;
+            for (int i = 0; group != null && i < group.ChildCount; i++)
+            {
+                yield return group.GetChildAt(i);
+                foreach (var inner in Descendants(group.GetChildAt(i)))
+                    yield return inner;
+            }
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Linq;
 using Android.Content;
-using AndroidX.AppCompat.App;
 using AndroidX.RecyclerView.Widget;
 using CALMENO.DroidApp.v2;
 using CALMENO.DroidApp.v2.Static;
@@ -58,7 +57,7 @@ namespace CALMENO.Tests
 
             AppFixture.WaitForLine(mark, "Что-то пошло не так");
             mark = Runtime.Lines.Count;
-            Runtime.Invoke(() => ((AlertDialog)Runtime.Dialogs.Last()).GetButton((int)DialogButtonType.Positive).PerformClick());
+            AppFixture.Press(DialogButtonType.Positive);
             AppFixture.WaitForLine(mark, "Что-то пошло не так");
             Assert.IsType<SplashActivity>(Runtime.CurrentActivity);
         }
