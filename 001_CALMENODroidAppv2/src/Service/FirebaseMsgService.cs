@@ -26,7 +26,7 @@ namespace CALMENO.DroidApp.v2.Service
         {
             if (message.Data != null)
             {
-                SendNotification(message.Data);
+                SendNotification(this, message.Data);
             }
         }
         public override void OnNewToken(string token)
@@ -35,7 +35,7 @@ namespace CALMENO.DroidApp.v2.Service
             GUI.FBDeviceToken = token;
             Android.Util.Log.Debug(TAG, "New tokenn: " + token);
         }
-        void SendNotification(IDictionary<string, string> data)
+        internal static void SendNotification(Context context, IDictionary<string, string> data)
         {
             Intent intent = new Intent(Android.App.Application.Context, typeof(SplashActivity));
             intent.AddFlags(ActivityFlags.ClearTop);
@@ -55,20 +55,20 @@ namespace CALMENO.DroidApp.v2.Service
             }
             // Request code 0 with ClearTop means every notification targets the same pending
             // intent slot; Immutable is required for newer Android targets.
-            var pendingIntent = PendingIntent.GetActivity(this,
+            var pendingIntent = PendingIntent.GetActivity(context,
                 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
             // Creating a channel that exists is a no-op, so creating it on each message keeps it
             // present.
             NotificationChannel notificationChannel = new NotificationChannel(CHANNEL_ID, "Shop notifications", NotificationImportance.Max);
 
-            NotificationManager notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
+            NotificationManager notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
             notificationManager.CreateNotificationChannel(notificationChannel);
 
             var defaultSoundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
             // The "header" and "text" keys are required; a missing key throws from the dictionary
             // indexer.
-            var notificationBuilder = new NotificationCompat.Builder(this, CHANNEL_ID)
+            var notificationBuilder = new NotificationCompat.Builder(context, CHANNEL_ID)
                 .SetSmallIcon(Resource.Mipmap.ic_launcher_round)
                 .SetContentTitle(data["header"])
                 .SetSound(defaultSoundUri)

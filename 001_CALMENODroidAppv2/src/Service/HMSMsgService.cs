@@ -25,10 +25,10 @@ namespace CALMENO.DroidApp.v2.Service
     [IntentFilter(new[] {"com.example.shopapp.hmsaction"})]
     public class MyBroadcastReceiver : BroadcastReceiver
     {
-        // The relayed broadcast is received but currently produces no effect.
+        // The relayed data (HMS gives it as JSON) shows the same notification as a Firebase push.
         public override void OnReceive(Context context, Intent intent)
         {
-            
+            FirebaseMsgService.SendNotification(context, Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(intent.GetStringExtra("msg")));
         }
     }
 }

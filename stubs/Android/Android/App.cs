@@ -303,6 +303,12 @@ namespace Android.App
         {
             return new PendingIntent(intent);
         }
+
+        /// <summary>Starts the activity, as a tap on the notification that holds it does.</summary>
+        public void Send()
+        {
+            Activity.Start(Intent);
+        }
     }
 
     public enum NotificationImportance
@@ -327,11 +333,14 @@ namespace Android.App
 
     public partial class Notification : Java.Lang.Object
     {
-        internal Notification(string title, string text)
+        internal Notification(string title, string text, PendingIntent contentIntent)
         {
             Title = title;
             Text = text;
+            ContentIntent = contentIntent;
         }
+
+        public PendingIntent ContentIntent { get; }
 
         internal string Title { get; }
 
@@ -351,6 +360,7 @@ namespace Android.App
 
         public void Notify(int id, Notification notification)
         {
+            StandIn.Runtime.Track(notification);
             StandIn.Runtime.Print($"notification: {notification.Title} | {notification.Text}");
         }
     }

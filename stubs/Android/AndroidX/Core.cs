@@ -31,6 +31,7 @@ namespace AndroidX.Core.App
             private string title;
             private string text;
             private Style style;
+            private PendingIntent contentIntent;
 
             public Builder(Context context, string channelId)
             {
@@ -60,6 +61,7 @@ namespace AndroidX.Core.App
 
             public Builder SetContentIntent(PendingIntent intent)
             {
+                contentIntent = intent;
                 return this;
             }
 
@@ -74,10 +76,10 @@ namespace AndroidX.Core.App
                 return this;
             }
 
-            /// <summary>The notification with its title and its text (the big text when a style gives one).</summary>
+            /// <summary>The notification with its title, its text (the big text when a style gives one) and its tap.</summary>
             public Notification Build()
             {
-                return new Notification(title, (style as BigTextStyle)?.Text ?? text);
+                return new Notification(title, (style as BigTextStyle)?.Text ?? text, contentIntent);
             }
         }
 

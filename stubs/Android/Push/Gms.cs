@@ -1,5 +1,6 @@
 // Stands in for the Google Play services binding (Android.Gms.Common, Android.Gms.Extensions):
-// the device has Play services, so the availability check answers Success.
+// the device has Play services, so the availability check answers Success, unless StandIn.Runtime.Hms
+// makes it a Huawei one.
 using Android.Content;
 
 namespace Android.Gms.Common
@@ -17,9 +18,10 @@ namespace Android.Gms.Common
 
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
 
+        /// <summary>Success, or SERVICE_MISSING (1) on a device with HMS in their place.</summary>
         public int IsGooglePlayServicesAvailable(Context context)
         {
-            return ConnectionResult.Success;
+            return StandIn.Runtime.Hms ? 1 : ConnectionResult.Success;
         }
 
         /// <summary>Missing, outdated, disabled or invalid services are the ones a user can fix.</summary>

@@ -1,5 +1,6 @@
 // Stands in for the Huawei HMS bindings (Huawei.Agconnect.Config, Huawei.Hms.Api, .Aaid, .Push):
-// the device has no HMS Core, so the availability check answers "missing" and HMS calls fail.
+// the device has no HMS Core, so the availability check answers "missing" and HMS calls fail, unless
+// StandIn.Runtime.Hms makes it a Huawei one.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Android.Content;
+using Xamarin.Essentials;
 
 namespace Huawei.Agconnect.Config
 {
@@ -86,7 +88,7 @@ namespace Huawei.Hms.Api
 
         public int IsHuaweiMobileServicesAvailable(Context context)
         {
-            return ServiceMissing;
+            return StandIn.Runtime.Hms ? 0 : ServiceMissing;
         }
     }
 }
@@ -95,6 +97,9 @@ namespace Huawei.Hms.Aaid
 {
     public partial class HmsInstanceId : Java.Lang.Object
     {
+        // Kept beside the app's own preferences, so the token outlives a restart like an install's.
+        private const string TokenKey = "Huawei.Hms.Token";
+
         private HmsInstanceId()
         {
         }
@@ -104,10 +109,16 @@ namespace Huawei.Hms.Aaid
             return new HmsInstanceId();
         }
 
-        /// <summary>Fails as on a device without HMS Core.</summary>
+        /// <summary>The token made once per install; fails without HMS Core or without the app's id.</summary>
         public string GetToken(string appId, string scope)
         {
-            throw new InvalidOperationException(Huawei.Hms.Push.HmsMessaging.NoHmsMessage);
+            if (!StandIn.Runtime.Hms || string.IsNullOrEmpty(appId))
+            {
+                throw new InvalidOperationException(StandIn.Runtime.Hms ? "arguments invalid: no app id" : Huawei.Hms.Push.HmsMessaging.NoHmsMessage);
+            }
+            string token = Preferences.Get(TokenKey, null) ?? Guid.NewGuid().ToString("N");
+            Preferences.Set(TokenKey, token);
+            return token;
         }
     }
 }
@@ -127,10 +138,10 @@ namespace Huawei.Hms.Push
             return new HmsMessaging();
         }
 
-        /// <summary>Fails as on a device without HMS Core.</summary>
+        /// <summary>Accepted at once with HMS Core (no push server is behind it); fails without.</summary>
         public Task SubscribeAsync(string topic)
         {
-            return Task.FromException(new InvalidOperationException(NoHmsMessage));
+            return StandIn.Runtime.Hms ? Task.CompletedTask : Task.FromException(new InvalidOperationException(NoHmsMessage));
         }
     }
 

@@ -17,6 +17,7 @@ namespace StandIn
         private static readonly List<string> lines = new List<string>();
         private static readonly List<Activity> activities = new List<Activity>();
         private static readonly List<Dialog> dialogs = new List<Dialog>();
+        private static readonly List<Notification> notifications = new List<Notification>();
         private static Thread thread;
 
         /// <summary>Starts the UI thread once; later calls do nothing.</summary>
@@ -132,6 +133,21 @@ namespace StandIn
             }
         }
 
+        /// <summary>The notifications posted so far, oldest first: a tap on one sends its ContentIntent.</summary>
+        public static IReadOnlyList<Notification> Notifications
+        {
+            get
+            {
+                lock (notifications)
+                {
+                    return notifications.ToArray();
+                }
+            }
+        }
+
+        /// <summary>The device has HMS Core and no Google Play services, as a Huawei phone; false by default.</summary>
+        public static bool Hms { get; set; }
+
         /// <summary>The console lines printed so far.</summary>
         public static IReadOnlyList<string> Lines
         {
@@ -180,6 +196,14 @@ namespace StandIn
                 {
                     dialogs.Add(dialog);
                 }
+            }
+        }
+
+        internal static void Track(Notification notification)
+        {
+            lock (notifications)
+            {
+                notifications.Add(notification);
             }
         }
 
