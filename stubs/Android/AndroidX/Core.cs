@@ -17,10 +17,12 @@ namespace AndroidX.Core.App
             return new NotificationManagerCompat();
         }
 
-        /// <summary>The stand-in device lets the app post notifications.</summary>
+        /// <summary>The device's setting of notifications for the app: on, until a test turns it off as a user would.</summary>
+        public static bool Enabled { get; set; } = true;
+
         public bool AreNotificationsEnabled()
         {
-            return true;
+            return Enabled;
         }
     }
 
