@@ -1663,7 +1663,7 @@ namespace CALMENO.StoreRepository
 				}
 
 			}
-			else if (File.Exists(cartfilejson))
+			else
 			{
 				try
 				{
@@ -1671,6 +1671,8 @@ namespace CALMENO.StoreRepository
 				}
 				catch(Exception)
 				{}
+				// An emptied cart is saved too, or the next start would restore the server's copy.
+				await Cart.SaveToStoreAsync(new List<IdQuantity>());
 			}
 		}
 

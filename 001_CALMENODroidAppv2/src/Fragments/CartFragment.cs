@@ -473,16 +473,13 @@ namespace CALMENO.DroidApp.v2.Fragments
         }
         private void SyncCartAndDiscounts()
         {
-            // Task.Factory.StartNew with an async lambda returns a Task<Task>. WaitAll then only
-            // waits for each lambda to reach its first await, not for the sync itself to finish.
-            // Wrapping the lambdas in Task.Run, or calling Unwrap, would make WaitAll wait for the
-            // inner work.
+            // Task.Run unwraps the async lambdas, so WaitAll waits for the syncs themselves.
             var exTasks = new Task[]
             {
-                Task.Factory.StartNew(async () => { await App.Store.SyncDiscounts(); }),
-                Task.Factory.StartNew(async () => { await App.Store.SyncUserDiscounts(); }),
-                Task.Factory.StartNew(async () => { await App.Store.SetGiftsForPoints(); }),
-                Task.Factory.StartNew(async () => { await App.Store.SyncProducts(); })
+                Task.Run(async () => { await App.Store.SyncDiscounts(); }),
+                Task.Run(async () => { await App.Store.SyncUserDiscounts(); }),
+                Task.Run(async () => { await App.Store.SetGiftsForPoints(); }),
+                Task.Run(async () => { await App.Store.SyncProducts(); })
             };
             Task.Factory.ContinueWhenAll(exTasks, (completedTasks) =>
             {

@@ -300,20 +300,19 @@ namespace CALMENO.DroidApp.v2.Fragments {
         }
 
         private void Sync() {
-            // These StartNew calls take async lambdas, so each Task completes when its lambda
-            // reaches its first await, not when the sync finishes. WaitAll and ContinueWhenAll
-            // therefore do not wait for the sync operations themselves.
+            // Task.Run unwraps the async lambdas, so WaitAll and ContinueWhenAll wait for the
+            // sync operations themselves.
             Task[] syncTasks = new Task[] {
-              Task.Factory.StartNew(async () => {
+              Task.Run(async () => {
                 await App.Store.Profile.SyncAddresses();
               }),
-              Task.Factory.StartNew(async () => {
+              Task.Run(async () => {
                 await App.Store.SyncUserDiscounts();
               }),
-              Task.Factory.StartNew(async () => {
+              Task.Run(async () => {
                 await App.Store.SyncSelectedCity();
               }),
-              Task.Factory.StartNew(async () => {
+              Task.Run(async () => {
                 await App.Store.SyncProducts();
               })
             };

@@ -616,17 +616,16 @@ namespace CALMENO.DroidApp.v2.Fragments
 
         private void SyncProfile()
         {
-            // Each StartNew wraps an async lambda, so every element is a Task<Task> that finishes
-            // when its lambda reaches the first await, not when the sync itself ends. WaitAll and
-            // the continuation below therefore wait only for the six calls to start.
+            // Task.Run unwraps the async lambdas, so WaitAll and the continuation below wait for
+            // the six syncs themselves.
             var tasks = new Task[]
             {
-                Task.Factory.StartNew(async () => await App.Store.Profile.SyncAddresses()),
-                Task.Factory.StartNew(async () => await App.Store.SyncUserDiscounts()),
-                Task.Factory.StartNew(async () => await App.Store.SyncUserOrders()),
-                Task.Factory.StartNew(async () => await App.Store.SyncCompanyInfo()),
-                Task.Factory.StartNew(async () => await App.Store.SyncUserMessageCounters()),
-                Task.Factory.StartNew(async () => await App.Store.SyncUserMessages()),
+                Task.Run(async () => await App.Store.Profile.SyncAddresses()),
+                Task.Run(async () => await App.Store.SyncUserDiscounts()),
+                Task.Run(async () => await App.Store.SyncUserOrders()),
+                Task.Run(async () => await App.Store.SyncCompanyInfo()),
+                Task.Run(async () => await App.Store.SyncUserMessageCounters()),
+                Task.Run(async () => await App.Store.SyncUserMessages()),
             };
 
             // The continuation only writes a log entry; nothing waits on it and it does not gate
