@@ -173,17 +173,285 @@ namespace CALMENO.Tests
             Assert.Equal(1, AppFixture.Find<RecyclerView>(Resource.Id.cart_itemsRV).ChildCount);
             Assert.Equal("2 ТОВАРОВ", Text(Resource.Id.cart_catalog_counter));
             Assert.Equal($"{2 * first.MainPrice}₽", Text(Resource.Id.cart_fullsum));
+            // The personal 5% off each piece, in whole roubles.
             Assert.Equal($"- {2 * (first.MainPrice - first.MainPrice * 95 / 100)}₽", Text(Resource.Id.cart_discountsum));
             Assert.Equal(2, Badge());
 
             Start(user);
             OpenCart(1);
+            Assert.Equal("2 ТОВАРОВ", Text(Resource.Id.cart_catalog_counter));
             var mark = Runtime.Lines.Count;
             AppFixture.Click(Resource.Id.cart_clearallbtn);
             AppFixture.WaitForLine(mark, "Удалить все?");
             AppFixture.Press(DialogButtonType.Positive);
             AppFixture.WaitFor(() => user.Cart.Count == 0 && Text(Resource.Id.blankstateviewtitle) == "В корзине пока ничего нет");
             Assert.Equal(0, Badge());
+        }
+
+        [Fact]
+        public void RemovingTheLastItemEmptiesTheSavedCart()
+        {
+            var user = SignedIn(3);
+            OpenCart(1);
+            Tap(Resource.Id.cart_itemsRV, 0, Resource.Id.minusCartButton);
+
+            AppFixture.WaitFor(() => Text(Resource.Id.blankstateviewtitle) == "В корзине пока ничего нет");
+            AppFixture.WaitFor(() => user.Cart.Count == 0);
+        }
+
+        [Fact]
+        public void CartAsksGuestsToSignInAndKeepsCertificatesApart()
+        {
+            var mark = Runtime.Lines.Count;
+            _app.Start();
+            AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.newsRV)?.ChildCount > 0);
+            Tap(Resource.Id.newsRV, 0, Resource.Id.addCartButton);
+            AppFixture.WaitForLine(mark, "Для добавления товаров в корзину необходимо войти в систему");
+            AppFixture.Press(DialogButtonType.Positive);
+            AppFixture.WaitForLine(mark, "sheet AuthModal");
+            Assert.True(App.Store.CartEmpty);
+
+            var user = SignedIn(3);
+            OpenCart(1);
+            AppFixture.Tab(Resource.Id.navigation_catalog);
+            var certificates = App.Store.Catalog.GetOrdersCategories().FindIndex(c => c.ForCert);
+            AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.categorysRV)?.ChildCount > certificates);
+            Tap(Resource.Id.categorysRV, certificates);
+            AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.itemsRV)?.ChildCount > 0);
+            mark = Runtime.Lines.Count;
+            Tap(Resource.Id.itemsRV, 0, Resource.Id.addCartButton);
+            AppFixture.WaitForLine(mark, "Цифровые товары приобретаются только отдельно");
+            Assert.Equal(new[] { 3 }, App.Store.Cart.Rows.Select(r => r.Product.Id));
+        }
+
+        [Fact]
+        public void PromoCodeAndCertificateChangeTheTotals()
+        {
+            var user = SignedIn(3);
+            var promo = _app.State.Promocodes.First(p => p.Promo == "SWEET");
+            var certificate = _app.State.Certificates[0];
+            OpenCart(1);
+            Send(Resource.Id.cart_promocode_cert_view, "sweet");
+            AppFixture.WaitFor(() => Text(Resource.Id.cart_cart_promocodetext) == "SWEET");
+            Assert.Equal("10%", Text(Resource.Id.cart_promocode_valuetext));
+            // 2490₽ less the code's 10%, which beats the personal 5%.
+            Assert.Equal("2241₽", Text(Resource.Id.cart_resultsum));
+            Assert.Equal(_app.State.ProductBySku(promo.Gifts[0].SKUs[0]).Name, Text(Resource.Id.productTitle, Resource.Id.cart_gift_view));
+            Runtime.Invoke(() => AppFixture.Find<View>(Resource.Id.cart_gift_view).FindViewById<View>(Resource.Id.changebutton).PerformClick());
+            AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.cc_modal_gifts_rv)?.ChildCount == promo.Gifts[0].SKUs.Count);
+            Tap(Resource.Id.cc_modal_gifts_rv, 1);
+            AppFixture.Click(Resource.Id.cc_modal_gifts_btn_apply);
+            Assert.Equal(_app.State.ProductBySku(promo.Gifts[0].SKUs[1]).Name, Text(Resource.Id.productTitle, Resource.Id.cart_gift_view));
+
+            Send(Resource.Id.cart_promocode_cert_view, certificate.UId);
+            AppFixture.WaitFor(() => Text(Resource.Id.cart_cert_text) == "CERT********7788");
+            Assert.Equal($"{certificate.Value}₽", Text(Resource.Id.cart_cert_valuetext));
+            Assert.Equal($"{2241 - certificate.Value}₽", Text(Resource.Id.cart_resultsum));
+
+            var mark = Runtime.Lines.Count;
+            Send(Resource.Id.cart_promocode_cert_view, "NOPE");
+            Idle(mark);
+            Assert.Equal("SWEET", Text(Resource.Id.cart_cart_promocodetext));
+            Assert.Equal($"{2241 - certificate.Value}₽", Text(Resource.Id.cart_resultsum));
+        }
+
+        [Fact]
+        public void BonusesAreDebitedUpToTheMaximumAndBuyAGift()
+        {
+            var user = User(1, 3);
+            user.Bonus = 400;
+            Start(user);
+            OpenCart(2);
+            // The points the cart may take: 5% of 1795₽ (made here) and 3% of 2365₽ (imported),
+            // the prices less the personal 5%, which is the discount of 220₽.
+            AppFixture.WaitFor(() => Text(Resource.Id.infotextView, Resource.Id.cart_bonus_input) == "из 159");
+            Send(Resource.Id.cart_bonus_input, "50");
+            Assert.Equal("- 270₽", Text(Resource.Id.cart_discountsum));
+            Send(Resource.Id.cart_bonus_input, "1000");
+            Assert.Equal("159", Text(Resource.Id.inputEditText, Resource.Id.cart_bonus_input));
+            Assert.Equal("- 379₽", Text(Resource.Id.cart_discountsum));
+            Runtime.Invoke(() => AppFixture.Find<Slider>(Resource.Id.cart_bonus_slider).Value = 30);
+            Assert.Equal("- 250₽", Text(Resource.Id.cart_discountsum));
+
+            AppFixture.Click(Resource.Id.cart_bonusgift_btn);
+            AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.cc_modal_gifts_rv)?.ChildCount == 2);
+            // The gifts for points, cheapest first: truffles for 300 and macarons for 500, above
+            // the 400 points the user has.
+            Tap(Resource.Id.cc_modal_gifts_rv, 1);
+            AppFixture.Click(Resource.Id.cc_modal_gifts_btn_apply);
+            Assert.Equal(ViewStates.Visible, AppFixture.Find<View>(Resource.Id.cart_bonusgift_btn).Visibility);
+            AppFixture.Click(Resource.Id.cart_bonusgift_btn);
+            Tap(Resource.Id.cc_modal_gifts_rv, 0);
+            AppFixture.Click(Resource.Id.cc_modal_gifts_btn_apply);
+            Assert.Equal("Трюфели ручной работы", Text(Resource.Id.productTitle, Resource.Id.bonun_gift_view));
+            Assert.Equal("из 100", Text(Resource.Id.infotextView, Resource.Id.cart_bonus_input));
+            Runtime.Invoke(() => AppFixture.Find<View>(Resource.Id.bonun_gift_view).FindViewById<View>(Resource.Id.changebutton).PerformClick());
+            Assert.Equal(ViewStates.Visible, AppFixture.Find<View>(Resource.Id.cart_bonusgift_btn).Visibility);
+            Assert.Equal("из 159", Text(Resource.Id.infotextView, Resource.Id.cart_bonus_input));
+        }
+
+        [Fact]
+        public void CheckoutOffersTheDeliveriesTheSumIncludes()
+        {
+            var user = SignedIn(3);
+            Checkout(user, 0);
+            Assert.Equal(City2.DeliveryCitys.Select(d => d.Name),
+                Enumerable.Range(0, 3).Select(i => Runtime.Invoke(() => AppFixture.Row(Resource.Id.deliveryrv, i).FindViewById<TextView>(Resource.Id.shop_radiotitle).Text)));
+
+            // In city 1 the one delivery, by courier, needs 1500₽.
+            user = User(4);
+            user.CityId = 1;
+            Start(user);
+            OpenCart(1);
+            AppFixture.Click(Resource.Id.cart_checkoutview);
+            AppFixture.WaitFor(() => AppFixture.Find<TextView>(Resource.Id.blankstateviewtitle)?.Text == "Нет доступных способов доставки");
+            Assert.StartsWith("Сумма в корзине не достаточна", Text(Resource.Id.blankstateviewtext));
+        }
+
+        [Fact]
+        public void CourierAddressIsChosenOrAddedAndSetsTheZone()
+        {
+            // Without a default zone, an address outside the zones can't be served.
+            var courier = City2.DeliveryCitys.First(d => d.Id == 21);
+            courier.DefaultDeliveryZoneId = 0;
+            try
+            {
+                var user = User(3);
+                Address(user, "ул. Лесная, 3", 56.1, 38.2);
+                Address(user, "ул. Садовая, 12", 56.05, 38.1);
+                Start(user);
+                Checkout(user, 0);
+                Assert.Equal("Новоречинск, ул. Лесная, 3", Text(Resource.Id.selectedAddress));
+                Assert.Equal("349₽", Text(Resource.Id.deliveryPayment));
+                AppFixture.Click(Resource.Id.selectaddress);
+                AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.selectaddressaddress_RV)?.ChildCount == 2);
+                Tap(Resource.Id.selectaddressaddress_RV, 1);
+                AppFixture.Click(Resource.Id.selectadrfinalbtn);
+                Assert.Equal("Новоречинск, ул. Садовая, 12", Text(Resource.Id.selectedAddress));
+                Assert.Equal("199₽", Text(Resource.Id.deliveryPayment));
+
+                AppFixture.Click(Resource.Id.selectaddress);
+                AppFixture.Click(Resource.Id.selectadresdesaveaddress);
+                AppFixture.Type(Resource.Id.streetinput, "речная");
+                AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.hintsRV)?.ChildCount == 1);
+                Tap(Resource.Id.hintsRV, 0);
+                Assert.Equal("ул. Речная, 18", Text(Resource.Id.EditText, Resource.Id.streetinput));
+                TapMap(Resource.Id.mapview, 56.2001, 38.4001);
+                AppFixture.WaitFor(() => Text(Resource.Id.EditText, Resource.Id.streetinput) == "ул. Полевая, 40");
+                AppFixture.Click(Resource.Id.submitbutton);
+                AppFixture.WaitFor(() => Text(Resource.Id.deliveryPayment) == "Невозможно доставить на выбранный адрес");
+                Assert.Equal(56.2001, user.Addresses.Last().coordinate.Latitude);
+                Assert.Equal("Новоречинск, ул. Полевая, 40", user.Addresses.Last().streetaddress);
+            }
+            finally
+            {
+                courier.DefaultDeliveryZoneId = 202;
+            }
+        }
+
+        [Fact]
+        public void PickupPointIsPickedOnTheMap()
+        {
+            var user = SignedIn(3);
+            var points = City2.DeliveryCitys.First(d => d.SelfDelivery).CitySelfAddresses;
+            Checkout(user, 1);
+            Assert.Equal(points[0].AddressString, Text(Resource.Id.selectedAddress));
+            AppFixture.Click(Resource.Id.selectaddress);
+            AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.pickupsRecyclerView)?.ChildCount == points.Count);
+            TapMap(Resource.Id.pickupsmapView, points[1].Coordinate.Latitude.Value + 0.001, points[1].Coordinate.Longitude.Value);
+            AppFixture.Click(Resource.Id.selectbutton);
+            Assert.Equal(points[1].AddressString, Text(Resource.Id.selectedAddress));
+            Assert.Equal("Бесплатно", Text(Resource.Id.deliveryPayment));
+        }
+
+        [Fact]
+        public void DateAndIntervalComeFromTheRuleAndAreKept()
+        {
+            var user = User(3);
+            Address(user, "ул. Садовая, 12", 56.05, 38.1);
+            Start(user);
+            Checkout(user, 0);
+            var dates = City2.DeliveryCitys.First(d => d.Id == 21).GetDeliveryDates(201);
+            AppFixture.Click(Resource.Id.datetimeButton);
+            var datepicker = AppFixture.Find<NumberPicker>(Resource.Id.cc_modal_datepicker);
+            var intervalpicker = AppFixture.Find<NumberPicker>(Resource.Id.cc_modal_intervalpicker);
+            Assert.Equal(dates.Count, datepicker.MaxValue + 1);
+            Runtime.Invoke(() => datepicker.ScrollToValue(1));
+            Assert.Equal(3, intervalpicker.MaxValue + 1);
+            Runtime.Invoke(() => intervalpicker.ScrollToValue(2));
+            AppFixture.Click(Resource.Id.cc_modal_datetimepicker_btn_apply);
+
+            Assert.Equal($"{dates[1].ToString("dd.MM.yy, ddd", CultureInfo.GetCultureInfo("ru-ru"))}   17:00-21:00", Text(Resource.Id.datetime));
+            // The zone's 199₽ and the evening interval's 100₽.
+            Assert.Equal("299₽", Text(Resource.Id.deliveryPayment));
+            AppFixture.Click(Resource.Id.datetimeButton);
+            Assert.Equal(1, AppFixture.Find<NumberPicker>(Resource.Id.cc_modal_datepicker).Value);
+            Assert.Equal(2, AppFixture.Find<NumberPicker>(Resource.Id.cc_modal_intervalpicker).Value);
+        }
+
+        [Fact]
+        public void OrderIsCreatedOnTheServerAndTheCartEmpties()
+        {
+            var user = User(3);
+            user.Name = "Ян";
+            Address(user, "ул. Садовая, 12", 56.05, 38.1);
+            Start(user);
+            Checkout(user, 0);
+            var mark = Runtime.Lines.Count;
+            AppFixture.Type(Resource.Id.commentOrderInput, "Позвонить за час");
+            Tap(Resource.Id.paymentsrv, 2);
+            AppFixture.Click(Resource.Id.sendorderButton);
+            AppFixture.WaitForLine(mark, "проверьте заполнение Вашего имени");
+            AppFixture.Press(DialogButtonType.Positive);
+            AppFixture.Click(Resource.Id.open_change_contacts);
+            AppFixture.Type(Resource.Id.cc_modal_changecontacts_name, "Яна Белова");
+            AppFixture.Click(Resource.Id.cc_modal_changecontacts_btn_save);
+            AppFixture.WaitFor(() => Text(Resource.Id.name) == "Яна Белова");
+            AppFixture.Click(Resource.Id.sendorderButton);
+
+            AppFixture.WaitFor(() => user.Orders.Count == 1);
+            var order = user.Orders[0].Order;
+            Assert.Equal(("Яна Белова", "Позвонить за час", 1, 201), (order.clientName, order.comment, order.paymentid, order.ZoneId));
+            Assert.Equal("Новоречинск, ул. Садовая, 12", order.address);
+            Assert.Contains(order.orderItems, i => i.SKU == "CAKE-003" && i.Quantity == 1);
+            Assert.Equal("Яна Белова", user.Name);
+            AppFixture.WaitForLine(mark, "Номер вашего заказа " + user.Orders[0].Id);
+            Assert.True(App.Store.CartEmpty);
+            Assert.Equal(0, Badge());
+            Assert.Empty(user.Cart);
+        }
+
+        [Fact]
+        public void OrderCompleteOffersThePayLinkAndTheOrderStaysUnpaid()
+        {
+            var user = SignedIn(3);
+            Checkout(user, 1);
+            var mark = Runtime.Lines.Count;
+            // Online, the second payment of pickup.
+            Tap(Resource.Id.paymentsrv, 1);
+            AppFixture.Click(Resource.Id.sendorderButton);
+            AppFixture.WaitForLine(mark, "sheet OrderCompleteModal");
+            AppFixture.Click(Resource.Id.cc_modal_ordercomplete_linkmar);
+            AppFixture.WaitForLine(mark, "Перейти на страницу платежной системы");
+            AppFixture.Press(DialogButtonType.Positive);
+
+            var id = user.Orders.Single().Id;
+            AppFixture.WaitForLine(mark, $"intent {Intent.ActionView} {_app.Url}/pay/{id}");
+            Assert.Contains($"Номер вашего заказа {id}", Runtime.Lines.Skip(mark).First(l => l.StartsWith("sheet OrderCompleteModal")));
+            Assert.Equal(OrderStatus.NeedPayment, user.Orders[0].Status);
+        }
+
+        [Fact]
+        public void OrderWaitsForTheConsentBox()
+        {
+            var user = SignedIn(3);
+            Checkout(user, 1);
+            var mark = Runtime.Lines.Count;
+            AppFixture.Click(Resource.Id.acceptPolicy);
+            AppFixture.Click(Resource.Id.sendorderButton);
+            AppFixture.WaitForLine(mark, "Вы не согласились с условиями магазина");
+            Assert.Empty(user.Orders);
+            Assert.False(App.Store.CartEmpty);
         }
     }
 }
