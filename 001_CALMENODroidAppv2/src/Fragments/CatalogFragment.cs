@@ -71,24 +71,22 @@ namespace CALMENO.DroidApp.v2.Fragments
 
         private void SyncCatalogAndBanners()
         {
-            // Task.Factory.StartNew with an async lambda returns a Task<Task>, so these tasks
-            // complete when each lambda reaches its first await, not when the sync finishes.
-            // WaitAll and ContinueWhenAll below therefore do not wait for the store calls to
-            // complete.
+            // Task.Run unwraps the async lambdas, so WaitAll and ContinueWhenAll below wait for the
+            // store calls to complete before SyncCatalogNeed is read again.
             var tasks = new[] {
-                Task.Factory.StartNew(async () => {
+                Task.Run(async () => {
                     await App.Store.SyncProducts();
                 }),
-                Task.Factory.StartNew(async () => {
+                Task.Run(async () => {
                     await App.Store.SyncBanners();
                 }),
-                Task.Factory.StartNew(async () => {
+                Task.Run(async () => {
                     await App.Store.GetBannersForCity(false);
                 }),
-                Task.Factory.StartNew(async () => {
+                Task.Run(async () => {
                     await App.Store.SyncCitys();
                 }),
-                Task.Factory.StartNew(async () => {
+                Task.Run(async () => {
                     await App.Store.SyncCompanyInfo();
                 })
             };
