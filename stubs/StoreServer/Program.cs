@@ -147,7 +147,10 @@ namespace CALMENO.StoreServer
                 // Kept for the moderator; only approved reviews are listed.
                 if (!s.PendingReviews.ContainsKey(product.SKU))
                     s.PendingReviews[product.SKU] = new List<Comment>();
-                s.PendingReviews[product.SKU].Add(new Comment { Author = Me(c).Name, Content = review.Comment, Rating = review.Ratio, Date = DateTime.Now });
+                string image = null;
+                if (review.Image != null)
+                    s.ReviewImages[image = Guid.NewGuid().ToString("N") + ".jpg"] = review.Image;
+                s.PendingReviews[product.SKU].Add(new Comment { Author = Me(c).Name, Content = review.Comment, Rating = review.Ratio, Date = DateTime.Now, Image = image });
                 return Results.Ok();
             });
             app.MapGet("/products/giftforpointsforcity/{city:int}", (int city) => Json(new GiftsForPointsResponse

@@ -60,7 +60,8 @@ namespace CALMENO.StoreServer
 
     /// <summary>
     /// The shop's data from seed.json, plus what starts empty: tokens, SMS codes, reviews waiting
-    /// for moderation and certificates spent. Requests come one at a time (Program holds a gate).
+    /// for moderation and their photos, and certificates spent. Requests come one at a time
+    /// (Program holds a gate).
     /// </summary>
     public class ServerState
     {
@@ -96,6 +97,7 @@ namespace CALMENO.StoreServer
         /// </summary>
         public Dictionary<long, string> SmsCodes { get; } = new Dictionary<long, string>();
         public Dictionary<string, List<Comment>> PendingReviews { get; } = new Dictionary<string, List<Comment>>();
+        public Dictionary<string, byte[]> ReviewImages { get; } = new Dictionary<string, byte[]>();
         public HashSet<string> UsedCertificates { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         int NextOrderId { get; set; }
