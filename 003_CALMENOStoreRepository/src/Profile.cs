@@ -488,7 +488,7 @@ namespace CALMENO.StoreRepository
                     City = ub.user_city;
                     User.Phone = ub.user_phone;
                     User.Email = ub.user_email;
-                    User.SelectedDeliveryAddress = ub.user_last_addresses;
+                    _selectedAddress = User.SelectedDeliveryAddress = ub.user_last_addresses;
                     _selectedCity = ub.user_city;
                 }
             }

@@ -321,14 +321,15 @@ namespace CALMENO.Tests
                 Address(user, "ул. Садовая, 12", 56.05, 38.1);
                 Start(user);
                 Checkout(user, 0);
-                Assert.Equal("Новоречинск, ул. Лесная, 3", Text(Resource.Id.selectedAddress));
-                Assert.Equal("349₽", Text(Resource.Id.deliveryPayment));
-                AppFixture.Click(Resource.Id.selectaddress);
-                AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.selectaddressaddress_RV)?.ChildCount == 2);
-                Tap(Resource.Id.selectaddressaddress_RV, 1);
-                AppFixture.Click(Resource.Id.selectadrfinalbtn);
+                // The address used last comes first.
                 Assert.Equal("Новоречинск, ул. Садовая, 12", Text(Resource.Id.selectedAddress));
                 Assert.Equal("199₽", Text(Resource.Id.deliveryPayment));
+                AppFixture.Click(Resource.Id.selectaddress);
+                AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.selectaddressaddress_RV)?.ChildCount == 2);
+                Tap(Resource.Id.selectaddressaddress_RV, 0);
+                AppFixture.Click(Resource.Id.selectadrfinalbtn);
+                Assert.Equal("Новоречинск, ул. Лесная, 3", Text(Resource.Id.selectedAddress));
+                Assert.Equal("349₽", Text(Resource.Id.deliveryPayment));
 
                 AppFixture.Click(Resource.Id.selectaddress);
                 AppFixture.Click(Resource.Id.selectadresdesaveaddress);
