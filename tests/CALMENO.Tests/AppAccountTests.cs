@@ -13,6 +13,7 @@ using CALMENO.StoreServer;
 using StandIn;
 using Xamarin.Essentials;
 using Xunit;
+using static CALMENO.Tests.AppFixture;
 
 namespace CALMENO.Tests
 {
@@ -29,32 +30,11 @@ namespace CALMENO.Tests
         public AppAccountTests(AppFixture app)
         {
             _app = app;
-            // What an earlier test left open is closed and its local cart dropped, as a sign-out
-            // would, so that the next user starts with their own.
-            Runtime.Invoke(() =>
-            {
-                foreach (var dialog in Runtime.Dialogs)
-                    dialog.Dismiss();
-                App.Store?.RemoveCartFile();
-            });
         }
 
         Account User(string login)
         {
             return _app.State.Users.First(u => u.Login == login);
-        }
-
-        /// <summary>
-        /// The text of the view with the id, or of the view with the inner id inside it (the
-        /// value of a profile row, the text of a badge).
-        /// </summary>
-        static string Text(int id, int inner = 0)
-        {
-            return Runtime.Invoke(() =>
-            {
-                var view = AppFixture.Find<View>(id);
-                return ((TextView)(inner == 0 ? view : view.FindViewById(inner))).Text;
-            });
         }
 
         static string Value(int id)

@@ -17,6 +17,7 @@ using CALMENO.DroidApp.v2;
 using CALMENO.DroidApp.v2.Static;
 using StandIn;
 using Xunit;
+using static CALMENO.Tests.AppFixture;
 
 namespace CALMENO.Tests
 {
@@ -45,18 +46,6 @@ namespace CALMENO.Tests
         }
 
         /// <summary>
-        /// The text of the view with the id, or of the view with the inner id inside it.
-        /// </summary>
-        static string Text(int id, int inner = 0)
-        {
-            return Runtime.Invoke(() =>
-            {
-                var view = AppFixture.Find<View>(id);
-                return ((TextView)(inner == 0 ? view : view.FindViewById(inner))).Text;
-            });
-        }
-
-        /// <summary>
         /// The text of the view with the id in each row of the list.
         /// </summary>
         static string[] Texts(int listId, int id)
@@ -65,18 +54,6 @@ namespace CALMENO.Tests
             {
                 var list = AppFixture.Find<RecyclerView>(listId);
                 return Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(id).Text).ToArray();
-            });
-        }
-
-        /// <summary>
-        /// Taps a row of the list, or the view with the id in it.
-        /// </summary>
-        static void Tap(int listId, int index, int id = 0)
-        {
-            Runtime.Invoke(() =>
-            {
-                var row = AppFixture.Row(listId, index);
-                (id == 0 ? row : row.FindViewById(id)).PerformClick();
             });
         }
 

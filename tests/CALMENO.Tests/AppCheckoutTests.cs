@@ -17,6 +17,7 @@ using Google.Android.Material.Slider;
 using StandIn;
 using Xamarin.Essentials;
 using Xunit;
+using static CALMENO.Tests.AppFixture;
 
 namespace CALMENO.Tests
 {
@@ -60,15 +61,8 @@ namespace CALMENO.Tests
             _app.State.AddAddress(user, new UserAddress { cityId = 2, streetaddress = street, coordinate = new Coordinate { Latitude = latitude, Longitude = longitude } });
         }
 
-        /// <summary>
-        /// The app started anew, signed in as the user, with nothing left of an earlier run.
-        /// </summary>
         void Start(Account user)
         {
-            foreach (var dialog in Runtime.Dialogs)
-                Runtime.Invoke(dialog.Dismiss);
-            // The device keeps one cart file, which would carry an earlier user's cart over.
-            File.Delete(Path.Combine(Path.GetTempPath(), Preferences.Get("AppIdentity", "") + "-cart.json"));
             _app.Start(_app.State.NewToken(user));
         }
 
@@ -98,16 +92,6 @@ namespace CALMENO.Tests
             AppFixture.Click(Resource.Id.cart_checkoutview);
             AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.deliveryrv)?.ChildCount > 0);
             Tap(Resource.Id.deliveryrv, delivery);
-        }
-
-        static void Tap(int listId, int index, int id = 0)
-        {
-            Runtime.Invoke(() => (id == 0 ? AppFixture.Row(listId, index) : AppFixture.Row(listId, index).FindViewById<View>(id)).PerformClick());
-        }
-
-        static string Text(int id, int inside = 0)
-        {
-            return Runtime.Invoke(() => (inside == 0 ? AppFixture.Find<TextView>(id) : AppFixture.Find<View>(inside).FindViewById<TextView>(id)).Text);
         }
 
         /// <summary>
@@ -236,12 +220,12 @@ namespace CALMENO.Tests
             Assert.Equal("10%", Text(Resource.Id.cart_promocode_valuetext));
             // 2490₽ less the code's 10%, which beats the personal 5%.
             Assert.Equal("2241₽", Text(Resource.Id.cart_resultsum));
-            Assert.Equal(_app.State.ProductBySku(promo.Gifts[0].SKUs[0]).Name, Text(Resource.Id.productTitle, Resource.Id.cart_gift_view));
+            Assert.Equal(_app.State.ProductBySku(promo.Gifts[0].SKUs[0]).Name, Text(Resource.Id.cart_gift_view, Resource.Id.productTitle));
             Runtime.Invoke(() => AppFixture.Find<View>(Resource.Id.cart_gift_view).FindViewById<View>(Resource.Id.changebutton).PerformClick());
             AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.cc_modal_gifts_rv)?.ChildCount == promo.Gifts[0].SKUs.Count);
             Tap(Resource.Id.cc_modal_gifts_rv, 1);
             AppFixture.Click(Resource.Id.cc_modal_gifts_btn_apply);
-            Assert.Equal(_app.State.ProductBySku(promo.Gifts[0].SKUs[1]).Name, Text(Resource.Id.productTitle, Resource.Id.cart_gift_view));
+            Assert.Equal(_app.State.ProductBySku(promo.Gifts[0].SKUs[1]).Name, Text(Resource.Id.cart_gift_view, Resource.Id.productTitle));
 
             Send(Resource.Id.cart_promocode_cert_view, certificate.UId);
             AppFixture.WaitFor(() => Text(Resource.Id.cart_cert_text) == "CERT********7788");
@@ -264,11 +248,11 @@ namespace CALMENO.Tests
             OpenCart(2);
             // The points the cart may take: 5% of 1795₽ (made here) and 3% of 2365₽ (imported),
             // the prices less the personal 5%, which is the discount of 220₽.
-            AppFixture.WaitFor(() => Text(Resource.Id.infotextView, Resource.Id.cart_bonus_input) == "из 159");
+            AppFixture.WaitFor(() => Text(Resource.Id.cart_bonus_input, Resource.Id.infotextView) == "из 159");
             Send(Resource.Id.cart_bonus_input, "50");
             Assert.Equal("- 270₽", Text(Resource.Id.cart_discountsum));
             Send(Resource.Id.cart_bonus_input, "1000");
-            Assert.Equal("159", Text(Resource.Id.inputEditText, Resource.Id.cart_bonus_input));
+            Assert.Equal("159", Text(Resource.Id.cart_bonus_input, Resource.Id.inputEditText));
             Assert.Equal("- 379₽", Text(Resource.Id.cart_discountsum));
             Runtime.Invoke(() => AppFixture.Find<Slider>(Resource.Id.cart_bonus_slider).Value = 30);
             Assert.Equal("- 250₽", Text(Resource.Id.cart_discountsum));
@@ -283,11 +267,11 @@ namespace CALMENO.Tests
             AppFixture.Click(Resource.Id.cart_bonusgift_btn);
             Tap(Resource.Id.cc_modal_gifts_rv, 0);
             AppFixture.Click(Resource.Id.cc_modal_gifts_btn_apply);
-            Assert.Equal("Трюфели ручной работы", Text(Resource.Id.productTitle, Resource.Id.bonun_gift_view));
-            Assert.Equal("из 100", Text(Resource.Id.infotextView, Resource.Id.cart_bonus_input));
+            Assert.Equal("Трюфели ручной работы", Text(Resource.Id.bonun_gift_view, Resource.Id.productTitle));
+            Assert.Equal("из 100", Text(Resource.Id.cart_bonus_input, Resource.Id.infotextView));
             Runtime.Invoke(() => AppFixture.Find<View>(Resource.Id.bonun_gift_view).FindViewById<View>(Resource.Id.changebutton).PerformClick());
             Assert.Equal(ViewStates.Visible, AppFixture.Find<View>(Resource.Id.cart_bonusgift_btn).Visibility);
-            Assert.Equal("из 159", Text(Resource.Id.infotextView, Resource.Id.cart_bonus_input));
+            Assert.Equal("из 159", Text(Resource.Id.cart_bonus_input, Resource.Id.infotextView));
         }
 
         [Fact]
@@ -336,9 +320,9 @@ namespace CALMENO.Tests
                 AppFixture.Type(Resource.Id.streetinput, "речная");
                 AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.hintsRV)?.ChildCount == 1);
                 Tap(Resource.Id.hintsRV, 0);
-                Assert.Equal("ул. Речная, 18", Text(Resource.Id.EditText, Resource.Id.streetinput));
+                Assert.Equal("ул. Речная, 18", Text(Resource.Id.streetinput, Resource.Id.EditText));
                 TapMap(Resource.Id.mapview, 56.2001, 38.4001);
-                AppFixture.WaitFor(() => Text(Resource.Id.EditText, Resource.Id.streetinput) == "ул. Полевая, 40");
+                AppFixture.WaitFor(() => Text(Resource.Id.streetinput, Resource.Id.EditText) == "ул. Полевая, 40");
                 AppFixture.Click(Resource.Id.submitbutton);
                 AppFixture.WaitFor(() => Text(Resource.Id.deliveryPayment) == "Невозможно доставить на выбранный адрес");
                 Assert.Equal(56.2001, user.Addresses.Last().coordinate.Latitude);

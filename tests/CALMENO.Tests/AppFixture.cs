@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Android.Content;
@@ -22,10 +23,14 @@ namespace CALMENO.Tests
     {
         /// <summary>
         /// Starts the app as its launcher does, signed in when a token is given, and waits for the
-        /// main screen with its first fragment.
+        /// main screen with its first fragment. What an earlier start left open is closed and its
+        /// local cart dropped, as a sign-out would, so that the next user starts with their own.
         /// </summary>
         public MainActivity Start(string token = null, string link = null)
         {
+            foreach (var dialog in Runtime.Dialogs)
+                Runtime.Invoke(dialog.Dismiss);
+            File.Delete(Path.Combine(Path.GetTempPath(), Preferences.Get("AppIdentity", "") + "-cart.json"));
             Environment.SetEnvironmentVariable("CALMENO_API_URL", Url);
             Preferences.Set("UserToken", token);
             var mark = Runtime.Lines.Count;
@@ -65,6 +70,30 @@ namespace CALMENO.Tests
         public static void Click(int id)
         {
             Runtime.Invoke(() => Find<View>(id).PerformClick());
+        }
+
+        /// <summary>
+        /// The text of the view with the id, or of the view with the inner id inside it.
+        /// </summary>
+        public static string Text(int id, int inner = 0)
+        {
+            return Runtime.Invoke(() =>
+            {
+                var view = Find<View>(id);
+                return ((TextView)(inner == 0 ? view : view.FindViewById(inner))).Text;
+            });
+        }
+
+        /// <summary>
+        /// Taps a row of the list, or the view with the id in it.
+        /// </summary>
+        public static void Tap(int listId, int index, int id = 0)
+        {
+            Runtime.Invoke(() =>
+            {
+                var row = Row(listId, index);
+                (id == 0 ? row : row.FindViewById(id)).PerformClick();
+            });
         }
 
         /// <summary>
