@@ -288,17 +288,19 @@ namespace CALMENO.DroidApp.v2
 
         void InitialSync()
         {
-            // Each sync call starts as its own task, so products, cities, profile, banners, city
-            // banners and company info are fetched in parallel, and no step waits for another to
-            // finish first.
+            // Products, cities and profile are fetched in parallel. Banners, city banners and
+            // company info follow the profile in its task, since they are asked for its city.
             var syncTasks = new Task[]
             {
                 Task.Run(async () => await App.Store.SyncProducts()),
                 Task.Run(async () => await App.Store.SyncCitys()),
-                Task.Run(async () => await InitialCityByProfile()),
-                Task.Run(async () => await App.Store.SyncBanners()),
-                Task.Run(async () => await App.Store.GetBannersForCity(false)),
-                Task.Run(async () => await App.Store.SyncCompanyInfo())
+                Task.Run(async () =>
+                {
+                    await InitialCityByProfile();
+                    await App.Store.SyncBanners();
+                    await App.Store.GetBannersForCity(false);
+                    await App.Store.SyncCompanyInfo();
+                })
             };
 
             // The continuation runs once every entry in syncTasks has completed. It copies the

@@ -80,6 +80,9 @@ namespace CALMENO.StoreRepository
 
 		public async Task SetCity(int id, bool setdefault = false, bool setuserproflleparams = true)
 		{
+			// Search results are filtered for the city, so another city starts a fresh cache.
+			if (id != CityId)
+				Search = new Search();
 			_citysettodefault = setdefault;
 			int citynumber;
 			// The city id is pushed into catalog, cart and delivery together so pricing and
@@ -1303,13 +1306,13 @@ namespace CALMENO.StoreRepository
 			get {
 				if (CartHasCertificate)
 				{
-					if (Cart.AllResultSum(Profile.UserDiscount) > Cart.Certificate.Value)
-						return Cart.AllResultSum(Profile.UserDiscount) - Cart.Certificate.Value;
+					if (CartResultSum > Cart.Certificate.Value)
+						return CartResultSum - Cart.Certificate.Value;
 					else
 						return 0;
 				}
 				else
-					return Cart.AllResultSum(Profile.UserDiscount);
+					return CartResultSum;
 			}
 		}
 

@@ -149,12 +149,11 @@ namespace CALMENO.StoreServer
         }
 
         /// <summary>
-        /// Gives the address the next id and the city's name, and makes it the user's last one.
+        /// Gives the address the next id, keeps it as sent, and makes it the user's last one.
         /// </summary>
         public int AddAddress(Account user, UserAddress address)
         {
             address.Id = NextAddressId++;
-            address.cityaddress = Cities.FirstOrDefault(c => c.Id == address.cityId)?.Name ?? string.Empty;
             user.Addresses.Add(address);
             user.LastAddressId = address.Id;
             return address.Id;

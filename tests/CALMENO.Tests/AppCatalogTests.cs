@@ -141,6 +141,13 @@ namespace CALMENO.Tests
 
             AppFixture.WaitFor(() => Rows(Resource.Id.searchresults) == found.Length);
             Assert.Equal(found, Texts(Resource.Id.searchresults, Resource.Id.search_row_name));
+            // A query with no hits empties the list.
+            AppFixture.Type(Resource.Id.searcheditext, "пицца");
+            AppFixture.Click(Resource.Id.searchbtn);
+            AppFixture.WaitFor(() => Rows(Resource.Id.searchresults) == 0);
+            AppFixture.Type(Resource.Id.searcheditext, "торт");
+            AppFixture.Click(Resource.Id.searchbtn);
+            AppFixture.WaitFor(() => Rows(Resource.Id.searchresults) == found.Length);
             Tap(Resource.Id.searchresults, 1);
             AppFixture.WaitFor(() => Text(Resource.Id.action_title) == found[1]);
         }

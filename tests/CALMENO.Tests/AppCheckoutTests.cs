@@ -54,11 +54,11 @@ namespace CALMENO.Tests
         }
 
         /// <summary>
-        /// Gives the user an address of city 2 at the point.
+        /// Gives the user an address of city 2 at the point, with the city in front as the app sends it.
         /// </summary>
         void Address(Account user, string street, double latitude, double longitude)
         {
-            _app.State.AddAddress(user, new UserAddress { cityId = 2, streetaddress = street, coordinate = new Coordinate { Latitude = latitude, Longitude = longitude } });
+            _app.State.AddAddress(user, new UserAddress { cityId = 2, streetaddress = "Новоречинск, " + street, coordinate = new Coordinate { Latitude = latitude, Longitude = longitude } });
         }
 
         void Start(Account user)
@@ -243,7 +243,7 @@ namespace CALMENO.Tests
         public void BonusesAreDebitedUpToTheMaximumAndBuyAGift()
         {
             var user = User(1, 3);
-            user.Bonus = 400;
+            user.Bonus = 300;
             Start(user);
             OpenCart(2);
             // The points the cart may take: 5% of 1795₽ (made here) and 3% of 2365₽ (imported),
@@ -251,6 +251,7 @@ namespace CALMENO.Tests
             AppFixture.WaitFor(() => Text(Resource.Id.cart_bonus_input, Resource.Id.infotextView) == "из 159");
             Send(Resource.Id.cart_bonus_input, "50");
             Assert.Equal("- 270₽", Text(Resource.Id.cart_discountsum));
+            Assert.Equal("4110₽", Text(Resource.Id.cart_resultsum));
             Send(Resource.Id.cart_bonus_input, "1000");
             Assert.Equal("159", Text(Resource.Id.cart_bonus_input, Resource.Id.inputEditText));
             Assert.Equal("- 379₽", Text(Resource.Id.cart_discountsum));
@@ -260,7 +261,7 @@ namespace CALMENO.Tests
             AppFixture.Click(Resource.Id.cart_bonusgift_btn);
             AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.cc_modal_gifts_rv)?.ChildCount == 2);
             // The gifts for points, cheapest first: truffles for 300 and macarons for 500, above
-            // the 400 points the user has.
+            // the 300 points the user has.
             Tap(Resource.Id.cc_modal_gifts_rv, 1);
             AppFixture.Click(Resource.Id.cc_modal_gifts_btn_apply);
             Assert.Equal(ViewStates.Visible, AppFixture.Find<View>(Resource.Id.cart_bonusgift_btn).Visibility);
@@ -268,7 +269,8 @@ namespace CALMENO.Tests
             Tap(Resource.Id.cc_modal_gifts_rv, 0);
             AppFixture.Click(Resource.Id.cc_modal_gifts_btn_apply);
             Assert.Equal("Трюфели ручной работы", Text(Resource.Id.bonun_gift_view, Resource.Id.productTitle));
-            Assert.Equal("из 100", Text(Resource.Id.cart_bonus_input, Resource.Id.infotextView));
+            // The gift takes all the points, so none are debited.
+            Assert.Equal("- 220₽", Text(Resource.Id.cart_discountsum));
             Runtime.Invoke(() => AppFixture.Find<View>(Resource.Id.bonun_gift_view).FindViewById<View>(Resource.Id.changebutton).PerformClick());
             Assert.Equal(ViewStates.Visible, AppFixture.Find<View>(Resource.Id.cart_bonusgift_btn).Visibility);
             Assert.Equal("из 159", Text(Resource.Id.cart_bonus_input, Resource.Id.infotextView));
@@ -327,6 +329,10 @@ namespace CALMENO.Tests
                 AppFixture.WaitFor(() => Text(Resource.Id.deliveryPayment) == "Невозможно доставить на выбранный адрес");
                 Assert.Equal(56.2001, user.Addresses.Last().coordinate.Latitude);
                 Assert.Equal("Новоречинск, ул. Полевая, 40", user.Addresses.Last().streetaddress);
+                // After a restart the new address shows its city once.
+                Start(user);
+                Checkout(user, 0);
+                Assert.Equal("Новоречинск, ул. Полевая, 40", Text(Resource.Id.selectedAddress));
             }
             finally
             {

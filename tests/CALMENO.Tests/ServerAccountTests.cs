@@ -77,15 +77,15 @@ namespace CALMENO.Tests
 
             var id = await store.Profile.AddAddress(new UserAddress
             {
-                cityId = 2, streetaddress = "ул. Речная, 18", suggestion = "Новоречинск, ул. Речная, 18", flatoroffice = "4",
+                cityId = 2, streetaddress = "Новоречинск, ул. Речная, 18", suggestion = "Новоречинск, ул. Речная, 18", flatoroffice = "4",
                 coordinate = new Coordinate { Latitude = 56.03, Longitude = 38.13 }
             });
             Assert.True(id > 3);
             store.SelectedDeliveryAddressId = id;
-            Assert.Equal("ул. Речная, 18, кв./офис 4", store.SelectedAddress.addressstring);
+            Assert.Equal("Новоречинск, ул. Речная, 18, кв./офис 4", store.SelectedAddress.addressstring);
             var again = await _server.Open(token);
             await again.Profile.SyncAddresses();
-            Assert.Contains(again.AvailableAddresses, a => a.Id == id && a.cityaddress == "Новоречинск");
+            Assert.Contains(again.AvailableAddresses, a => a.Id == id && a.addressstring == "Новоречинск, ул. Речная, 18, кв./офис 4" && a.cityaddress == null);
 
             Assert.True(await again.Profile.RemoveAddress(id));
             Assert.False(await again.Profile.RemoveAddressFromServer(1));

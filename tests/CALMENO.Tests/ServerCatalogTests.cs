@@ -55,8 +55,12 @@ namespace CALMENO.Tests
 
             Assert.Equal(new[] { "CAKE-001", "CAKE-002", "GIFT-001" }, (await store.SearchProducts("торт")).Select(p => p.SKU));
             Assert.Equal(new[] { "CAKE-002" }, (await store.SearchProducts("Торт прага")).Select(p => p.SKU));
+            Assert.Equal(new[] { "CAKE-003" }, (await store.SearchProducts("чизкейк")).Select(p => p.SKU));
             Assert.Empty(await store.SearchProducts("картошка"));
             Assert.Null(await store.SearchProducts("пицца"));
+            // Results are filtered for the city, so another city asks again.
+            await store.SetCity(1, false, false);
+            Assert.Empty(await store.SearchProducts("чизкейк"));
         }
 
         [Fact]

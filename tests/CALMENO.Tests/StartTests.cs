@@ -38,6 +38,7 @@ namespace CALMENO.Tests
         {
             var token = _app.SignIn("ivan", "cake456").Result;
             var ivan = _app.State.Users.First(u => u.Login == "ivan");
+            ivan.CityId = 1;
 
             _app.Start(token);
 
@@ -46,6 +47,8 @@ namespace CALMENO.Tests
             Assert.Equal(ivan.Cart.Sum(r => r.Quantity), App.Store.CartIemsCount);
             AppFixture.WaitFor(() => ivan.Devices.Any());
             Assert.Equal(ivan.CityId, App.Store.CityId);
+            // The catalog shows the banners of the user's city, not the default one's.
+            AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.bannersRV)?.ChildCount == _app.State.Banners[1].Count);
         }
 
         [Fact]

@@ -48,9 +48,8 @@ namespace CALMENO.DroidApp.v2.Adapters
 			messageId = message.Id;
 			entityId = message.EntityId;
 			messageType = message.Type;
-			// The ru-RU culture gives Russian month names whatever the device locale is; "hh" is a
-			// 12-hour clock with no AM/PM marker.
-			messageDate.Text = message.DateTime.ToString("dd MMMM yyyy, hh:mm", CultureInfo.GetCultureInfo("ru-Ru"));
+			// The ru-RU culture gives Russian month names whatever the device locale is.
+			messageDate.Text = message.DateTime.ToString("dd MMMM yyyy, HH:mm", CultureInfo.GetCultureInfo("ru-Ru"));
 			
 			// Both branches set the colour and the dot visibility, because a recycled holder keeps
 			// the state of the message it showed before.

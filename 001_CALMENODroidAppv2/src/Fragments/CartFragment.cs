@@ -548,6 +548,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                 {
                     App.Store.SetGiftForBonusBySelection(gs);
                     SetBonusBlock();
+                    SetDynamicTexts();
                 }, true,App.Store.AllCurrentUserBonus);
             modal.Show(ParentActivity.SupportFragmentManager, modal.Tag);
         }

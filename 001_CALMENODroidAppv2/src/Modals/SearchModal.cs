@@ -191,6 +191,7 @@ namespace CALMENO.DroidApp.v2.Modals
                         Activity.RunOnUiThread(() =>
                         {
                             searchresults.Visibility = ViewStates.Visible;
+                            searchresults.SetAdapter(new SearchRowAdapter(results, null));
                             GUI.PWModal.Hide();
                         });
                 });
