@@ -299,7 +299,7 @@ namespace CALMENO.Tests
                 var dots = Enumerable.Range(0, anna.Messages.Count).Count(i => Runtime.Invoke(() => AppFixture.Row(Resource.Id.cc_messages_rv, i).FindViewById(Resource.Id.message_dot).Visibility == ViewStates.Visible));
                 Assert.Equal(anna.Messages.Count(m => !m.Read), dots);
                 // The order message of 18:00 shows its time on the 24-hour clock.
-                Assert.Contains("21 января 2025, 18:00", Runtime.Invoke(() => Enumerable.Range(0, anna.Messages.Count).Select(i => AppFixture.Row(Resource.Id.cc_messages_rv, i).FindViewById<TextView>(Resource.Id.message_date).Text).ToList()));
+                Assert.Contains("21 января 2025, 18:00", AppFixture.Texts(Resource.Id.cc_messages_rv, Resource.Id.message_date));
                 if (type == MessageType.Product)
                 {
                     // The last unread ones are marked read all at once.

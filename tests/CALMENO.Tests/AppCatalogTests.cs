@@ -45,18 +45,6 @@ namespace CALMENO.Tests
             return Runtime.Invoke(() => AppFixture.Find<RecyclerView>(listId)?.ChildCount ?? -1);
         }
 
-        /// <summary>
-        /// The text of the view with the id in each row of the list.
-        /// </summary>
-        static string[] Texts(int listId, int id)
-        {
-            return Runtime.Invoke(() =>
-            {
-                var list = AppFixture.Find<RecyclerView>(listId);
-                return Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(id).Text).ToArray();
-            });
-        }
-
         [Fact]
         public void CatalogShowsTheCitysBannersNewsAndCategoriesAndABannerOpensItsPage()
         {

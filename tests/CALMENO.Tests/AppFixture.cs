@@ -111,6 +111,18 @@ namespace CALMENO.Tests
         }
 
         /// <summary>
+        /// The text of the view with the id in each row of the list.
+        /// </summary>
+        public static string[] Texts(int listId, int id)
+        {
+            return Runtime.Invoke(() =>
+            {
+                var list = Find<RecyclerView>(listId);
+                return Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(id).Text).ToArray();
+            });
+        }
+
+        /// <summary>
         /// The row at the index of the list with the id.
         /// </summary>
         public static View Row(int listId, int index)
