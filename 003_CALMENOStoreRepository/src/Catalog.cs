@@ -571,8 +571,8 @@ namespace CALMENO.StoreRepository
 		/// <param name="query">Query.</param>
 		internal async Task<List<int>> SearchProducts(string query)
 		{
-			// The query is appended to the path as given, without escaping.
-			var result = await Restclient.Get("/products/search/" + query, false);
+			// The query is escaped, so that a slash, question mark or space stays part of it.
+			var result = await Restclient.Get("/products/search/" + Uri.EscapeDataString(query), false);
 			if (result.HttpStatusCode == HttpStatusCode.OK)
 			{
 				try

@@ -198,11 +198,20 @@ namespace CALMENO.StoreRepository
             return DeliveryAvailability.Conditions;
         }
 
-        internal async Task MakeRegularOrder(CreateOrderRequest orderRequest)
+        internal async Task<CreateOrderResponse> MakeRegularOrder(CreateOrderRequest orderRequest)
         {
             string request = JsonConvert.SerializeObject(orderRequest);
-            // The response is not inspected, so callers get no signal that the order failed.
             var restResult = await Restclient.Post("orders/createorderregular", request, true, false, false, false);
+            // The server's answer, or on a non-OK status a failure, as for the old format order.
+            if (restResult.HttpStatusCode == System.Net.HttpStatusCode.OK)
+            {
+                return JsonConvert.DeserializeObject<CreateOrderResponse>(restResult.ResponseData);
+            }
+
+            return new CreateOrderResponse
+            {
+                Availability = DeliveryAvailability.Conditions,
+            };
         }
 
         internal async Task<CreateOrderResponse> MakeOldFormatOrder(Order createdOrder)

@@ -16,7 +16,8 @@ namespace CALMENO.StoreRepository
     {
         private DeviceType deviceType;
         /// <summary>
-        /// Last token passed to UpdateToken, used to skip repeat posts of the same value.
+        /// Last token that UpdateToken posted with success, used to skip repeat posts of the same
+        /// value.
         /// </summary>
         private string token;
         public RESTClient Restclient { get; set; }
@@ -43,12 +44,12 @@ namespace CALMENO.StoreRepository
                 return true;
             }
 
-            // The token is stored before the post, so if the post fails, a later call with the
-            // same token returns true without retrying.
-            this.token = token;
+            // The token is stored only once the server has taken it, so a later call with the
+            // same token after a failed post tries again.
             var res = await Restclient.Post("/device/update", JsonConvert.SerializeObject(new ClassLibrary.Device { DeviceToken = token, DeviceType = deviceType, PNType = pNType }), true, false, true, false);
             if (res.HttpStatusCode == System.Net.HttpStatusCode.OK)
             {
+                this.token = token;
                 return true;
             }
 

@@ -344,12 +344,12 @@ namespace CALMENO.StoreRepository
         /// </summary>
         public async Task<bool> RemoveSelectedAddress()
         {
-            if (await RemoveAddressFromServer(_selectedAddress))
+            // The address shown, which is the first one of the city when the stored id is 0 or
+            // belongs to another city or to a removed address.
+            int id = SelectedAddress?.Id ?? 0;
+            if (await RemoveAddressFromServer(id))
             {
-                // Removes by _selectedAddress, which may differ from SelectedAddress when the
-                // fallback to the first address applied. Then nothing matches, and Remove(null)
-                // returns false.
-                User.DeliveryAdresses.Remove(User.DeliveryAdresses.FirstOrDefault(ua => ua.Id == _selectedAddress));
+                User.DeliveryAdresses.Remove(User.DeliveryAdresses.FirstOrDefault(ua => ua.Id == id));
                 return true;
             }
             return false;
@@ -390,10 +390,10 @@ namespace CALMENO.StoreRepository
         /// </summary>
         internal void SetMessageRead(Guid id)
         {
+            // Only a message not yet read lowers the counter.
+            if (!GetMessageById(id).Read)
+                MessageCounters.UnreadMessages--;
             GetMessageById(id).Read = true;
-            // Decrements even if the message was already read, so calling this twice for one
-            // message undercounts. The counter can go below 0.
-            MessageCounters.UnreadMessages--;
         }
 
         /// <summary>
@@ -493,9 +493,8 @@ namespace CALMENO.StoreRepository
                 }
             }
             Log.LogInfo("Sync base user completed");
-            // Throws NullReferenceException when res is null, even though the check above allows
-            // for null.
-            return res.HttpStatusCode;
+            // A null response counts as a failure without an HTTP answer, status 0.
+            return res != null ? res.HttpStatusCode : 0;
         }
 
         /// <summary>
@@ -784,17 +783,18 @@ namespace CALMENO.StoreRepository
                     if(!od.payed)
                     {
                         RESTResponse r1 = await Restclient.Get($"/orders/orderpayed/{orderid}"); //Проверяем, не оплачен ли заказ
-                        // Status codes of these two follow-up calls are not checked. A null or
-                        // unparsable body makes ps null, which throws on the next line.
-                        Paystatus ps = JsonConvert.DeserializeObject<Paystatus>(r1.ResponseData);
-                        if (ps.Payed)
+                        // A failed follow-up call or an empty body leaves the order unpaid, and
+                        // without payment links when those cannot be had.
+                        Paystatus ps = r1.HttpStatusCode == HttpStatusCode.OK ? JsonConvert.DeserializeObject<Paystatus>(r1.ResponseData) : null;
+                        if (ps != null && ps.Payed)
                         {
                             od.payed = true;
                         }
                         else
                         {
                             RESTResponse r2 = await Restclient.Get($"/orders/orderpaylinks/{orderid}");
-                            od.Paylinks = JsonConvert.DeserializeObject<OrderPaylinks>(r2.ResponseData);
+                            if (r2.HttpStatusCode == HttpStatusCode.OK)
+                                od.Paylinks = JsonConvert.DeserializeObject<OrderPaylinks>(r2.ResponseData);
                         }
                     }
                     return od;

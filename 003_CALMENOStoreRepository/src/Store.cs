@@ -474,8 +474,8 @@ namespace CALMENO.StoreRepository
 							{
 								// The free-delivery hint reads the zone's cost table. With a free
 								// threshold of 3000 and a cart of 2400 it reports 600 missing.
-								// When self delivery is selected, this zone may be null.
-								if (_selecteddeliveryZone.DeliveryСosts.Any(c => c.Cost == 0))
+								// A self delivery has no zone, so it gets no such hint.
+								if (!SelectedDelivery.SelfDelivery && _selecteddeliveryZone.DeliveryСosts.Any(c => c.Cost == 0))
 								{
 									if (_selectedInterval == null || _selectedInterval.IntervalCost == 0)
 									{
@@ -577,9 +577,12 @@ namespace CALMENO.StoreRepository
 						if (zeroorverlarge == 0)
 							zeroorverlarge = del.FreeMinSumByPromocode(null, Cart.Promocode) > 0 && del.FreeMinSumByPromocode(null, Cart.Promocode) - Cart.AllResultSum(Profile.UserDiscount) > 0 ? del.FreeMinSumByPromocode(null, Cart.Promocode) - Cart.AllResultSum(Profile.UserDiscount) : 0;
 					}
-					// Paid deliveries show their price including any interval surcharge. Free ones
-					// show their text, or the increased text plus the surcharge when an interval
-					// costs extra.
+					// A delivery that no cost rule prices for this sum, zone and promo code gets no
+					// string. Paid deliveries show their price including any interval surcharge.
+					// Free ones show their text, or the increased text plus the surcharge when an
+					// interval costs extra.
+					if (cost == null)
+						continue;
 					if (cost.Cost > 0)
 						ret.Add(new SelectionString()
 						{ 
@@ -614,10 +617,8 @@ namespace CALMENO.StoreRepository
 		{
 			get
 			{
-				// This relies on the AvailableDeliverys cache already being filled, and does not
-				// fill it itself. After ResetDelivery, _availabledeliverys is null until
-				// AvailableDeliverys is read.
-				return _selecteddelivery != null && _availabledeliverys.Any(d => d.Id == _selecteddelivery.Id);
+				// Read through AvailableDeliverys, which fills its cache again after ResetDelivery.
+				return _selecteddelivery != null && AvailableDeliverys.Any(d => d.Id == _selecteddelivery.Id);
 			}
 		}
 
@@ -633,7 +634,7 @@ namespace CALMENO.StoreRepository
 		public bool ChangeDeliveryToPickup
 		{
 			get {
-				if (_selecteddelivery.SelfDelivery)
+				if (_selecteddelivery != null && _selecteddelivery.SelfDelivery)
 					return true;
 				else if (AvailableDeliverys.Any(ad => ad.SelfDelivery)) {
 					ResetAddresses ();
@@ -652,7 +653,7 @@ namespace CALMENO.StoreRepository
 		{
 			get
 			{
-				if (!_selecteddelivery.SelfDelivery && !_selecteddelivery.ExpressDelivery)
+				if (_selecteddelivery != null && !_selecteddelivery.SelfDelivery && !_selecteddelivery.ExpressDelivery)
 					return true;
 				else if (AvailableDeliverys.Any(ad => !ad.SelfDelivery && !ad.ExpressDelivery))
 				{
@@ -668,7 +669,7 @@ namespace CALMENO.StoreRepository
 		{
 			get
 			{
-				if (_selecteddelivery.ExpressDelivery)
+				if (_selecteddelivery != null && _selecteddelivery.ExpressDelivery)
 					return true;
 				else if (AvailableDeliverys.Any(ad => ad.ExpressDelivery))
 				{
@@ -1022,7 +1023,7 @@ namespace CALMENO.StoreRepository
 		{
 			get
 			{
-				if (_selecteddeliveryZone == null && Profile.UserAddresses.Any())
+				if (_selecteddeliveryZone == null && Profile.UserAddresses != null && Profile.UserAddresses.Any())
 					SetZone();
 				return _selecteddeliveryZone;
 				
@@ -1065,7 +1066,7 @@ namespace CALMENO.StoreRepository
 
 		public bool DeliveryDatesAvailable
 		{
-			get{ return AvailableDeliveryDates.Any(); }
+			get{ return AvailableDeliveryDates != null && AvailableDeliveryDates.Any(); }
 		}
 
 
@@ -1402,9 +1403,10 @@ namespace CALMENO.StoreRepository
 						// A certificate cannot join a cart holding regular goods. The whole import
 						// stops at this point, skipping the remaining SKUs.
 						if (Cart.Rows.Any(r => !r.Product.IsCertificate))
-							return;
+							break;
 					}
-					AddToCart(product, sku.Quantity);
+					// One save follows the loop, so the adds do not save each on their own.
+					AddToCart(product, sku.Quantity, false);
 				}
 			}
 			Task.Run(async () =>
@@ -1589,7 +1591,7 @@ namespace CALMENO.StoreRepository
 
 		public int RowResultSum(CartLine row)
 		{
-			return row.GetRowResultSum(CityId, Cart.Promocode, null, PriceIncrement, Cart.Rows);
+			return row.GetRowResultSum(CityId, Cart.Promocode, Profile.UserDiscount, PriceIncrement, Cart.Rows);
 		}
 
 		public int RowResultDiscount(CartLine row)
@@ -1695,8 +1697,10 @@ namespace CALMENO.StoreRepository
 						{
 							foreach (var cr in cartjson.CartRows)
 							{
+								// A SKU that left the catalogue is skipped.
 								var product = GetProductBySKU(cr.SKU);
-								AddToCart(product, cr.Quantity, false);
+								if (product != null)
+									AddToCart(product, cr.Quantity, false);
 							}
 						}
 					}
@@ -1982,7 +1986,7 @@ namespace CALMENO.StoreRepository
 		public async Task MakeOrder()
 		{
 			if (!Cart.CartHasCertificates)
-				await Delivery.MakeRegularOrder( OrderRequest);
+				_createOrderResponse = await Delivery.MakeRegularOrder( OrderRequest);
 		}
 
 		public async Task<bool> SendFeedBack(Feedback feedback)
@@ -1995,11 +1999,12 @@ namespace CALMENO.StoreRepository
 			var order = CreatedOrder;
 			_createOrderResponse = await Delivery.MakeOldFormatOrder(order);
 			// Bonus points are subtracted locally only after the server returns an order id, and
-			// only when points were actually debited. ForcePayment is set inside this same
-			// condition.
-			if (_createOrderResponse.Id > 0 && order.bonus_debit > 0)
+			// only when points were actually debited. ForcePayment is set for every order the
+			// server accepted.
+			if (_createOrderResponse.Id > 0)
 			{
-				Profile.UserBonus -= order.bonus_debit;
+				if (order.bonus_debit > 0)
+					Profile.UserBonus -= order.bonus_debit;
 				_createOrderResponse.ForcePayment = CartDigitalOnly || !SelectedPayment.CashPayment;
 			}
 			return _createOrderResponse.Id;

@@ -91,6 +91,9 @@ namespace CALMENO.Tests
             Assert.False(await again.Profile.RemoveAddressFromServer(1));
             await store.Profile.SyncAddresses();
             Assert.Equal(new[] { 3 }, store.AvailableAddresses.Select(a => a.Id));
+            // The selected address is gone, so the one shown in its place is the one removed.
+            Assert.True(await store.Profile.RemoveSelectedAddress());
+            Assert.Null(store.AvailableAddresses);
         }
 
         [Fact]

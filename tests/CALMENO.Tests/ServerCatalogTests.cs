@@ -87,13 +87,31 @@ namespace CALMENO.Tests
             Assert.Equal(new[] { 22 }, Ids(store.IncludedDeliverys));
             Assert.Equal(new[] { 21, 23 }, Ids(store.NADeliverys));
             Assert.Contains("Для доставки «Курьером» не хватает 10₽", store.DeliveryHints);
+            Assert.False(store.DeliveryDatesAvailable);
             store.AddToCartById(1, 1, false);
             Assert.Equal(new[] { 21, 22, 23 }, Ids(store.IncludedDeliverys));
             Assert.Empty(store.NADeliverys);
+            // A guest has no address for the courier to take a zone from.
+            store.SelectedDeliveryId = 21;
+            Assert.Null(store.SelectedDeliveryZone);
             // Прага may not go by express in city 2.
             store.AddToCartById(2, 1, false);
             Assert.Equal(new[] { 21, 22 }, Ids(store.IncludedDeliverys));
             Assert.Equal(new[] { 23 }, Ids(store.NADeliverys));
+
+            // A shop whose pickup costs 50₽, and only from 500₽.
+            var pickup = _server.State.Cities.First(c => c.Id == 2).DeliveryCitys.First(d => d.SelfDelivery);
+            var costs = pickup.Costs;
+            pickup.Costs = new System.Collections.Generic.List<DeliveryCost> { new DeliveryCost { Sum = 500, Cost = 50, Text = "Самовывоз" } };
+            var paid = await _server.Open();
+            pickup.Costs = costs;
+            paid.AddToCartById(6, 1, false);
+            Assert.Empty(paid.DeliverySelectionStrings);
+            paid.AddToCartById(4, 1, false);
+            Assert.Equal(new[] { "Доставка 349₽", "Самовывоз 50₽" }, paid.DeliverySelectionStrings.Select(s => s.Name));
+            paid.SelectedDeliveryId = 22;
+            Assert.Equal(50, paid.DeliveryCost);
+            Assert.Equal(new[] { "Для доставки «Экспресс за 2 часа» не хватает 860₽" }, paid.DeliveryHints);
         }
 
         [Fact]
@@ -106,6 +124,12 @@ namespace CALMENO.Tests
             Assert.Equal(302, store.NearestPickup(new Coordinate { Latitude = 56.0415, Longitude = 38.0835 }).Id);
             Assert.Equal(301, store.NearestPickup(new Coordinate { Latitude = 56.05, Longitude = 38.105 }).Id);
             Assert.Null(store.NearestPickup(new Coordinate { Latitude = 56.2, Longitude = 38.4 }));
+            // Another item keeps the pickup chosen, and a cleared choice can switch to it again.
+            store.AddToCartById(4, 1, false);
+            Assert.Equal(new[] { 301, 302 }, store.AvailableSelfAddresses.Select(a => a.Id));
+            store.ResetSelections();
+            Assert.True(store.ChangeDeliveryToPickup);
+            Assert.Equal(301, store.SelectedSelfAddressId);
         }
 
         [Fact]

@@ -1,8 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using CALMENO.ClassLibrary;
 using CALMENO.ClassLibrary.Api;
 using CALMENO.ClassLibrary.Enums;
+using CALMENO.RestLibrary;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace CALMENO.Tests
@@ -31,8 +36,11 @@ namespace CALMENO.Tests
             await ServerFixture.Until(() => anna.Cart.Count == 2);
 
             var again = await _server.Open(token);
+            // This device's file names a product that left the catalogue before one still sold.
+            File.WriteAllText(again.cartfilejson, JsonConvert.SerializeObject(new CartJson { UpdatedDate = DateTime.Now, CartRows =
+                { new CartRowJson { SKU = "GONE-001", Quantity = 1 }, new CartRowJson { SKU = "PAST-002", Quantity = 3 } } }));
             await again.RestoreCart();
-            Assert.Equal(new[] { (1, 2), (4, 1) }, again.Cart.Rows.Select(r => (r.Product.Id, r.Quantity)).OrderBy(r => r.Item1));
+            Assert.Equal(new[] { (1, 2), (4, 1), (5, 3) }, again.Cart.Rows.Select(r => (r.Product.Id, r.Quantity)).OrderBy(r => r.Item1));
         }
 
         [Fact]
@@ -85,6 +93,9 @@ namespace CALMENO.Tests
             Assert.Equal(OrderStatus.NeedPayment, order.status);
             Assert.Equal(new[] { "CAKE-003" }, order.SKUs);
             Assert.Equal(1, order.ItemCount);
+            // A regular order of the same cart gets its answer too.
+            await store.MakeOrder();
+            Assert.Equal(id + 1, store.OrderResponse.Id);
         }
 
         [Fact]
@@ -133,6 +144,16 @@ namespace CALMENO.Tests
             Assert.Equal(OrderStatus.Canceled, (await store.GetOrderDetails(100002)).status);
             await store.SyncUserDiscounts();
             Assert.Equal(300, store.Profile.UserBonus);
+
+            // A server that gives the order but answers nothing on its payment.
+            var bare = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            bare.MapGet("/orders/details/{id:int}", (int id) => JsonConvert.SerializeObject(new OrderDetails { Id = id }));
+            await bare.StartAsync();
+            Environment.SetEnvironmentVariable("CALMENO_API_URL", bare.Urls.First());
+            var unpaid = await _server.Store(new RESTClient(Parts.Log)).GetOrderDetails(100002);
+            await bare.DisposeAsync();
+            Assert.Equal(100002, unpaid.Id);
+            Assert.Null(unpaid.Paylinks);
         }
     }
 }
