@@ -190,6 +190,9 @@ namespace CALMENO.DroidApp.v2.Modals
             }
 
             yearPicker.Value = selectedDate.Year;
+            // A year outside the wheel's span is shown as the wheel moved it, so the date takes
+            // that year too.
+            selectedDate = selectedDate.AddYears(yearPicker.Value - selectedDate.Year);
         }
 
         private void SetMonthPicker()

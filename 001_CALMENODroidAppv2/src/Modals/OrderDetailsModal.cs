@@ -156,9 +156,9 @@ namespace CALMENO.DroidApp.v2.Modals
                             {
                                 Alerts.ShowDialogMessage(GUI.Activity, "Позвонить курьеру?", "Вы действительно хотите совершить звонок на номер " + parts.Last() + " (" + parts.First() + ")?", "Да", () =>
                                 {
-                                    // The dial URI uses the parsed long, which drops any leading
-                                    // zeros and a "+" sign from the shown number.
-                                    Android.Net.Uri Phone = Android.Net.Uri.Parse("tel:" + number);
+                                    // The dial URI uses the number without dashes, which keeps any
+                                    // leading zeros and a "+" sign of the shown number.
+                                    Android.Net.Uri Phone = Android.Net.Uri.Parse("tel:" + id);
                                     // ActionDial opens the dialer with the number filled in and
                                     // does not place the call itself.
                                     Android.Content.Intent CallIntent = new Android.Content.Intent(Android.Content.Intent.ActionDial, Phone);

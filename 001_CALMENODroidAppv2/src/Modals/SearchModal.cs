@@ -216,7 +216,7 @@ namespace CALMENO.DroidApp.v2.Modals
 
                 Java.Util.Locale locale = new Java.Util.Locale("ru");
 
-                voiceIntent.PutExtra(Android.Speech.RecognizerIntent.ExtraLanguage, locale);
+                voiceIntent.PutExtra(Android.Speech.RecognizerIntent.ExtraLanguage, locale.ToString());
 
                 // The result for request code 10 is handled outside this class, which is expected
                 // to fill App.VoiceToTextLastResult and call the stored action.
