@@ -137,6 +137,17 @@ namespace CALMENO.Tests
             AppFixture.Type(Resource.Id.modal_auth_input2, "sweet12");
             SendAndExpect("Неверный логин или пароль");
             AppFixture.Type(Resource.Id.modal_auth_input2, anna.Password);
+            // A server error while it looks the user up signs nobody in.
+            _app.State.Users.Insert(0, null);
+            try
+            {
+                SendAndExpect("Ошибка проверки логина и пароля");
+            }
+            finally
+            {
+                _app.State.Users.RemoveAt(0);
+            }
+            Assert.True(App.DemoMode);
             AppFixture.Click(Resource.Id.modal_auth_send);
 
             AssertSignedInAs(anna);
@@ -186,7 +197,8 @@ namespace CALMENO.Tests
             AppFixture.Press(DialogButtonType.Positive);
             Assert.Null(user.Name);
 
-            AppFixture.Click(Resource.Id.editprofile);
+            // The form stays open with what was typed, to be put right.
+            Assert.Equal("Ян", Text(Resource.Id.cc_modal_changecontacts_name, Resource.Id.EditText));
             AppFixture.Type(Resource.Id.cc_modal_changecontacts_name, "Ян Новиков");
             AppFixture.Type(Resource.Id.cc_modal_changecontacts_email, "jan@mail.example");
             AppFixture.Click(Resource.Id.cc_modal_changecontacts_bday);
@@ -212,6 +224,7 @@ namespace CALMENO.Tests
 
             AppFixture.Click(Resource.Id.addressesButton);
             AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.selectaddressaddress_RV)?.ChildCount == count);
+            AppFixture.Tap(Resource.Id.selectaddressaddress_RV, 1);
             var row = AppFixture.Row(Resource.Id.selectaddressaddress_RV, 1);
             var street = Runtime.Invoke(() => row.FindViewById<TextView>(Resource.Id.shipping_addresstitle).Text);
             var mark = Runtime.Lines.Count;
@@ -220,6 +233,11 @@ namespace CALMENO.Tests
             AppFixture.Press(DialogButtonType.Positive);
             AppFixture.WaitFor(() => Value(Resource.Id.addressesButton) == (count - 1).ToString());
             Assert.DoesNotContain(anna.Addresses, a => street.EndsWith(a.streetaddress));
+            // The deleted address was the chosen one, so none is chosen now.
+            mark = Runtime.Lines.Count;
+            AppFixture.Click(Resource.Id.selectadrfinalbtn);
+            AppFixture.WaitForLine(mark, "Адрес не выбран");
+            AppFixture.Press(DialogButtonType.Positive);
 
             // Added as in checkout: a hint of the geocoder, then the flat.
             AppFixture.Click(Resource.Id.selectadresdesaveaddress);

@@ -66,6 +66,8 @@ namespace CALMENO.Tests
         {
             _app.Start();
             var page = _app.State.HtmlPages[Guid.Parse(Path.GetFileNameWithoutExtension(_app.State.Banners[2][2].uri))];
+            // A colour in the page's style is shown as part of the page.
+            page.Message = page.Message.Replace("<h1>", "<h1 style=\"color:#ED1C24\">");
 
             Tap(Resource.Id.bannersRV, 2);
 

@@ -323,6 +323,8 @@ namespace CALMENO.Tests
                 AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.hintsRV)?.ChildCount == 1);
                 Tap(Resource.Id.hintsRV, 0);
                 Assert.Equal("ул. Речная, 18", Text(Resource.Id.streetinput, Resource.Id.EditText));
+                // A point tapped on the map after typing is taken as the address.
+                AppFixture.Type(Resource.Id.streetinput, "ул. Полевая");
                 TapMap(Resource.Id.mapview, 56.2001, 38.4001);
                 AppFixture.WaitFor(() => Text(Resource.Id.streetinput, Resource.Id.EditText) == "ул. Полевая, 40");
                 AppFixture.Click(Resource.Id.submitbutton);

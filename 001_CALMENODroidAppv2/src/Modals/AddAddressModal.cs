@@ -40,8 +40,8 @@ namespace CALMENO.DroidApp.v2.Modals
         MapView mapView;
 
         /// <summary>
-        /// True once the user edits the street text by hand; reset only when a hint is picked, so
-        /// typing after a pick blocks submission again.
+        /// True once the user edits the street text by hand; reset when a hint, a map tap or the
+        /// device location fills the address, so typing after that blocks submission again.
         /// </summary>
         Boolean manualchange;
 
@@ -111,9 +111,10 @@ namespace CALMENO.DroidApp.v2.Modals
                 // Fewer than 3 characters skips the geocoder; this matches the minimum length
                 // passed to SetParams above.
                 if (i.Length >= 3) {
-                    // Replies can arrive out of order, so an older query's hints may replace a
-                    // newer one's.
+                    // Replies can arrive out of order, so a reply for text that has changed since
+                    // is dropped.
                     List<HintAddress> hints = await App.Geocoding.Hints(i);
+                    if (i.Trim() != this.streetform.Value) return;
                     if (hints != null && hints.Any()) {
                         Activity.RunOnUiThread(() => {
                             this.hintsRV.Visibility = ViewStates.Visible;
@@ -158,6 +159,7 @@ namespace CALMENO.DroidApp.v2.Modals
                     // Value is set before coordinate and suggestion so that any InputChanged it
                     // triggers is overwritten by the values below.
                     this.streetform.Value = addressbygps.streetaddress;
+                    this.manualchange = false;
                     this.coordinate = coordinate;
                     this.addresssuggestion = addressbygps.suggestion;
                     this.mapWorker.MoveToPosition = coordinate;

@@ -369,6 +369,11 @@ namespace CALMENO.DroidApp.v2.Modals
                     error = true;
                     errortext = "Неверный логин или пароль";
                 }
+                else
+                {
+                    error = true;
+                    errortext = "Ошибка проверки логина и пароля. Попробуйте позже";
+                }
                 
             }
 

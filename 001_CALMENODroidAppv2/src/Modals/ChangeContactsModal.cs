@@ -77,13 +77,14 @@ namespace CALMENO.DroidApp.v2.Modals
             }
 
             AppCompatButton save = content.FindViewById<AppCompatButton> (Resource.Id.cc_modal_changecontacts_btn_save);
-            // The dialog closes after every tap, whether it saved or showed an error; typed input
-            // is not kept for a retry.
+            // The dialog closes only after a save; on an error it stays open with the typed input
+            // for a retry.
             save.Click += (e, a) =>
             {
                 if (nameform.Valid && emailform.Valid)
                 {
                     saveAction?.Invoke(nameform.Value, emailform.Value, selectedBD);
+                    Close();
                 }
                 else
                 {
@@ -93,7 +94,6 @@ namespace CALMENO.DroidApp.v2.Modals
                     else
                         Alerts.ShowInfoMessage(GUI.Activity, "Ошибка", emailform.Error ?? "");
                 }
-                Close();
             };
 
             AddContentView(content);

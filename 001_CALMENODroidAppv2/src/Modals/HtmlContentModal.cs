@@ -30,8 +30,9 @@ namespace CALMENO.DroidApp.v2.Modals
             // it to an external browser.
             WebViewClient webViewClient = new WebViewClient();
             webView.SetWebViewClient(webViewClient);
-            // LoadData is given the HTML as-is with no encoding step.
-            webView.LoadData(htmlcontent, "text/html", "utf-8");
+            // The HTML is given as-is with no base URL, so a '#' or '%' in it is not read as part
+            // of a data URL.
+            webView.LoadDataWithBaseURL(null, htmlcontent, "text/html", "utf-8", null);
 
             AddContentView(contentLayout);
 

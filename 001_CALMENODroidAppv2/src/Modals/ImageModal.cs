@@ -101,7 +101,7 @@ namespace CALMENO.DroidApp.v2.Modals
                                     
                                     // Maps the bitmap into the view rectangle, fitted and centred,
                                     // and treats that fit as scale 1.
-                                    currMatrix = imageBlock.Matrix;
+                                    currMatrix = new Matrix();
                                     RectF src = new RectF(0, 0, image.Width, image.Height);
                                     RectF dst = new RectF(0, 0, imageBlock.Width, imageBlock.Height);
                                     currMatrix.SetRectToRect(src, dst, Matrix.ScaleToFit.Center);
@@ -182,15 +182,16 @@ namespace CALMENO.DroidApp.v2.Modals
 
                                 currScale = newScale;
                                 currMatrix.PostScale(k, k, mid.X, mid.Y);
-                                // savedMatrix now shares the currMatrix object, so the next Set
-                                // copies the current zoom into itself.
-                                savedMatrix = currMatrix;
 
                                
                                 ImageView view = sender as ImageView;
-                                view.ImageMatrix = currMatrix;
-                                // Center runs after the matrix is assigned to the view.
+                                // Center runs before the matrix is assigned to the view.
                                 Center();
+                                view.ImageMatrix = currMatrix;
+                                // The next Move scales on from what is shown now, so its ratio is
+                                // taken against this distance.
+                                savedMatrix.Set(currMatrix);
+                                oldDist = newDist;
                             }
                         }
                         break;

@@ -125,6 +125,9 @@ namespace CALMENO.DroidApp.v2.Modals
                         // still drops it from the list; only the success callback depends on
                         // result.
                         userAddresses.Remove(address);
+                        // A removed address can no longer be the one passed on by the final button.
+                        if (selectedAddress == id)
+                            selectedAddress = 0;
 
                         // This callback is expected to run on the UI thread, because it changes
                         // the adapter.

@@ -221,14 +221,15 @@ namespace CALMENO.DroidApp.v2.Modals
         {
             base.OnStart();
             mapView.OnStart();
-            // After 300 ms on a background thread, the map is made visible on the UI thread.
+            // After 300 ms on a background thread, the map is made visible on the UI thread if the
+            // sheet is still attached.
             System.Threading.Tasks.Task.Run(async () =>
             {
                 await System.Threading.Tasks.Task.Run(() =>
                 {
                     Java.Lang.Thread.Sleep(300);
                 });
-                Activity.RunOnUiThread(() =>
+                Activity?.RunOnUiThread(() =>
                 {
                     App.Log.LogInfo("Slleped map restore");
                     mapView.Visibility = ViewStates.Visible;
@@ -263,7 +264,7 @@ namespace CALMENO.DroidApp.v2.Modals
 
         public override void OnSaveInstanceState(Android.OS.Bundle outState)
         {
-            mapView.OnSaveInstanceState(null);
+            mapView.OnSaveInstanceState(outState);
             base.OnSaveInstanceState(outState);
         }
 

@@ -91,7 +91,13 @@ namespace Android.Webkit
 
         public string Data { get; private set; }
 
+        /// <summary>The data is read as a data URL's: a '#' ends it and %xx escapes are decoded.</summary>
         public void LoadData(string data, string mimeType, string encoding)
+        {
+            Data = Uri.UnescapeDataString(data.Split('#')[0]);
+        }
+
+        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
         {
             Data = data;
         }
