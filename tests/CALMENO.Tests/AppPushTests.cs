@@ -65,6 +65,13 @@ namespace CALMENO.Tests
         {
             _app.Start(Anna);
             var mark = Runtime.Lines.Count;
+            // A push with a notification payload alone comes with empty data and is ignored; an
+            // untapped notification's target is replaced by the next push's.
+            new FirebaseMsgService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string>()));
+            new FirebaseMsgService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string>
+            {
+                ["header"] = "Новые торты", ["text"] = "Загляните в раздел", ["NotificationType"] = "1", ["EntityId"] = "2"
+            }));
             new FirebaseMsgService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string>
             {
                 ["header"] = "Медовик снова в продаже", ["text"] = "Ваш любимый торт вернулся",

@@ -33,10 +33,12 @@ namespace CALMENO.DroidApp.v2.Adapters
         {
             Product row = products[position];
             var contentHolder = holder as ContentsRowView;
-            // Rows can be null, since the list maps SKUs through the store lookup; those rows load
+            // Rows can be null, since the list maps SKUs through the store lookup; those rows show
             // no image.
             if (row?.Page != null)
                 System.Threading.Tasks.Task.Run(async () => await GUI.SetAsyncBitmap(contentHolder.imageView, App.Store.ProductThumbUrl(row.Page), true));
+            else
+                contentHolder.imageView.SetImageBitmap(null);
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)

@@ -74,9 +74,9 @@ namespace CALMENO.DroidApp.v2.Adapters
             // In demo mode the favourite icon is always shown unset.
             GUI.SetFavIcon(productHolder.favIcon, !App.DemoMode && App.Store.ProductInFavourite(product.SKU));
 
-            // The thumbnail loads on a background task; nothing here cancels it when the holder is
-            // rebound.
-            System.Threading.Tasks.Task.Run(async () => await GUI.SetAsyncBitmap(productHolder.image, App.Store.ProductThumbUrl(product.Page), true));
+            // The thumbnail loads on a background task; if the holder is rebound to another product
+            // before it ends, the late image is dropped.
+            System.Threading.Tasks.Task.Run(async () => await GUI.SetAsyncBitmap(productHolder.image, App.Store.ProductThumbUrl(product.Page), true, () => productHolder.product == product));
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)

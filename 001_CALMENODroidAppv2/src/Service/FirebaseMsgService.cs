@@ -14,7 +14,7 @@ using System;
 
 namespace CALMENO.DroidApp.v2.Service
 {
-    [Service(Exported =true,Name ="com.example.shopapp.FirebaseMsgService")]
+    [Service(Exported =false,Name ="com.example.shopapp.FirebaseMsgService")]
     [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
     public class FirebaseMsgService : FirebaseMessagingService
     {
@@ -24,7 +24,7 @@ namespace CALMENO.DroidApp.v2.Service
         // ignored here.
         public override void OnMessageReceived(RemoteMessage message)
         {
-            if (message.Data != null)
+            if (message.Data != null && message.Data.Any())
             {
                 SendNotification(this, message.Data);
             }
@@ -54,9 +54,10 @@ namespace CALMENO.DroidApp.v2.Service
                 intent.PutExtra("EntityId", data["EntityId"]);
             }
             // Request code 0 with ClearTop means every notification targets the same pending
-            // intent slot; Immutable is required for newer Android targets.
+            // intent slot, so UpdateCurrent puts this message's extras in it; Immutable is required
+            // for newer Android targets.
             var pendingIntent = PendingIntent.GetActivity(context,
-                0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+                0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             // Creating a channel that exists is a no-op, so creating it on each message keeps it
             // present.

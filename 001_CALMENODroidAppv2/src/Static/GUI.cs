@@ -95,15 +95,17 @@ namespace CALMENO.DroidApp.v2.Static
         }
         /// <summary>
         /// Decoding runs on the calling thread; only setting the bitmap is posted to the UI thread,
-        /// as views must be touched there.
+        /// as views must be touched there. A check given as stillBound runs there too, and false
+        /// drops the bitmap, e.g. for a list row rebound to another item meanwhile.
         /// </summary>
-        internal static async Task SetAsyncBitmap(ImageView imageView, string url, bool cache =true)
+        internal static async Task SetAsyncBitmap(ImageView imageView, string url, bool cache =true, Func<bool> stillBound = null)
         {
             byte[] result = await App.Files.GetImageFileBytes(url,cache);
             Bitmap bitmap = BitmapFactory.DecodeByteArray(result, 0, result.Length);
 
             Activity.RunOnUiThread(()=> {
-                imageView.SetImageBitmap(bitmap);
+                if (stillBound == null || stillBound())
+                    imageView.SetImageBitmap(bitmap);
             });
         }
 
@@ -228,11 +230,19 @@ namespace CALMENO.DroidApp.v2.Static
                 PWModal.Show();
             });
             // The synchronous work runs on the thread pool so the UI thread stays free to draw the
-            // overlay.
-            await Task.Run(() =>
+            // overlay. If it throws, the overlay is still hidden and the error goes to the caller.
+            try
             {
-                backgroundaction.Invoke();
-            });
+                await Task.Run(() =>
+                {
+                    backgroundaction.Invoke();
+                });
+            }
+            catch
+            {
+                Activity.RunOnUiThread(() => PWModal.Hide());
+                throw;
+            }
             Activity.RunOnUiThread(() =>
             {
                 if(guiafteraction !=null)
@@ -252,7 +262,15 @@ namespace CALMENO.DroidApp.v2.Static
                     guibeforeaction.Invoke();
                 PWModal.Show();
             });
-            await backgroundaction.Invoke();
+            try
+            {
+                await backgroundaction.Invoke();
+            }
+            catch
+            {
+                Activity.RunOnUiThread(() => PWModal.Hide());
+                throw;
+            }
             
             Activity.RunOnUiThread(() =>
             {

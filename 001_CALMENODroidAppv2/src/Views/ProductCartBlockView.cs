@@ -63,16 +63,18 @@ namespace CALMENO.DroidApp.v2.Views
 
         /// <summary>
         /// When instock is false the previous action is kept and the indicator and button are
-        /// hidden; nothing here makes them visible again if the view is reused.
+        /// hidden; a later call with instock true shows them again.
         /// </summary>
         public void SetParams(int resultPrice, int mainPrice, int qiantityRatio, string stockstring, Action addToCartAction,bool instock)
         {
             if (instock)
             {
                 this.addToCartAction = addToCartAction;
-                // Only stores the level; the indicator repaints on its next OnDraw, with 1 to 5
-                // drawing bars and other values drawing nothing.
+                // The indicator repaints with the new level, with 1 to 5 drawing bars and other
+                // values drawing nothing.
                 signalView.SetRatio(qiantityRatio);
+                signalView.Visibility = ViewStates.Visible;
+                addToCartButton.Visibility = ViewStates.Visible;
             }
             else
             { 

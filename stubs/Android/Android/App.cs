@@ -292,21 +292,42 @@ namespace Android.App
 
     public partial class PendingIntent : Java.Lang.Object
     {
-        private PendingIntent(Intent intent)
+        // The live ones by request code and activity, which is how Android tells them apart (extras aside).
+        private static readonly Dictionary<string, PendingIntent> live = new Dictionary<string, PendingIntent>();
+        private readonly string key;
+        private readonly PendingIntentFlags flags;
+
+        private PendingIntent(Intent intent, string key, PendingIntentFlags flags)
         {
             Intent = intent;
+            this.key = key;
+            this.flags = flags;
         }
 
-        internal Intent Intent { get; }
+        internal Intent Intent { get; private set; }
 
+        /// <summary>A live one for the same request code and activity comes back, with its old extras unless UpdateCurrent puts the new ones in.</summary>
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent(intent);
+            string key = requestCode + " " + intent.Component;
+            if (!live.TryGetValue(key, out var pending))
+            {
+                return live[key] = new PendingIntent(intent, key, flags);
+            }
+            if ((flags & PendingIntentFlags.UpdateCurrent) != 0)
+            {
+                pending.Intent = intent;
+            }
+            return pending;
         }
 
-        /// <summary>Starts the activity, as a tap on the notification that holds it does.</summary>
+        /// <summary>Starts the activity, as a tap on the notification that holds it does; a one-shot one is then gone.</summary>
         public void Send()
         {
+            if ((flags & PendingIntentFlags.OneShot) != 0)
+            {
+                live.Remove(key);
+            }
             Activity.Start(Intent);
         }
     }

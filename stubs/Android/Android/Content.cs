@@ -62,10 +62,11 @@ namespace Android.Content
             return services.TryGetValue(name, out var service) ? service : null;
         }
 
-        /// <summary>Hands the intent, on the UI thread, to each receiver of the app whose [IntentFilter] takes its action.</summary>
+        /// <summary>Hands the intent, on the UI thread, to each receiver of the app whose [IntentFilter] takes its action, if the
+        /// intent is limited to the app's package (since Android 8 a declared receiver gets no implicit broadcast).</summary>
         public virtual void SendBroadcast(Intent intent)
         {
-            var receivers = StandIn.Types.AllTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
+            var receivers = StandIn.Types.AllTypes().Where(t => intent.Package == PackageName && typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
                 && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
             foreach (var type in receivers.ToList())
             {
@@ -125,6 +126,8 @@ namespace Android.Content
 
         public ActivityFlags Flags { get; set; }
 
+        public string Package { get; private set; }
+
         /// <summary>The activity class the intent names.</summary>
         internal Type Component { get; set; }
 
@@ -148,6 +151,12 @@ namespace Android.Content
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
+            return this;
+        }
+
+        public Intent SetPackage(string packageName)
+        {
+            Package = packageName;
             return this;
         }
 
