@@ -673,7 +673,7 @@ namespace CALMENO.DroidApp.v2
                     if (resultVal == Result.Ok && data.Data != null) {
                         try
                         {
-                            var img_stream = ContentResolver.OpenInputStream(data.Data);
+                            using var img_stream = ContentResolver.OpenInputStream(data.Data);
                             // The picked content is copied to one fixed temp file, so each pick
                             // replaces the previous one. If the delete fails, it is only logged,
                             // and File.Create overwrites the file anyway.

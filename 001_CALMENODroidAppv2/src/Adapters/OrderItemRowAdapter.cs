@@ -42,6 +42,8 @@ namespace CALMENO.DroidApp.v2.Adapters
             var product = App.Store.GetProductBySKU(orderline.SKU);
             if (product != null)
                 System.Threading.Tasks.Task.Run(async () => await GUI.SetAsyncBitmap(oih.productImage, App.Store.ProductThumbUrl(product.Page), true));
+            else
+                oih.productImage.SetImageBitmap(null);
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)

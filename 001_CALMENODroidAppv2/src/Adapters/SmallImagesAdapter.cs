@@ -30,8 +30,7 @@ namespace CALMENO.DroidApp.v2.Adapters {
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position) {
             var imageUri = imageUris[position];
             var smallImageHolder = (SmallImagesRowView)holder;
-            // For a null or empty entry the holder keeps whatever image and click action it had
-            // before.
+            // A null or empty entry clears the image and click action the holder had before.
             if (!string.IsNullOrEmpty(imageUri)) {
 
                 if (local) {
@@ -49,6 +48,9 @@ namespace CALMENO.DroidApp.v2.Adapters {
                         imageClickAction(imageUri);
                     };
                 }
+            } else {
+                smallImageHolder.imageView.SetImageBitmap(null);
+                smallImageHolder.clickAction = null;
             }
         }
 

@@ -211,7 +211,7 @@ namespace CALMENO.DroidApp.v2.Static
             }
             if(resourcename!=null)
             {
-                var stream = Assets.Open("CountyIcons/"+resourcename);
+                using var stream = Assets.Open("CountyIcons/"+resourcename);
                 bitmap= BitmapFactory.DecodeStream(stream);
             }
             return bitmap;

@@ -270,7 +270,7 @@ namespace CALMENO.DroidApp.v2.Views
             switch (this.type)
             {
                 case 1:
-                    inputControl.InputType = InputTypes.TextVariationPassword;
+                    inputControl.InputType = InputTypes.ClassText | InputTypes.TextVariationPassword;
                     inputControl.TransformationMethod = PasswordTransformationMethod.Instance;
                     break;
                 case 2:
@@ -281,11 +281,11 @@ namespace CALMENO.DroidApp.v2.Views
                     inputControl.TransformationMethod = HideReturnsTransformationMethod.Instance;
                     break;
                 case 3:
-                    inputControl.InputType = InputTypes.NumberVariationPassword;
+                    inputControl.InputType = InputTypes.ClassNumber | InputTypes.NumberVariationPassword;
                     inputControl.TransformationMethod = PasswordTransformationMethod.Instance;
                     break;
                 case 4:
-                    inputControl.InputType = InputTypes.TextVariationEmailAddress;
+                    inputControl.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
                     inputControl.TransformationMethod = HideReturnsTransformationMethod.Instance;
                     break;
                 default:

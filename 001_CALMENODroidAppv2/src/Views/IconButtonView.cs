@@ -67,19 +67,21 @@ namespace CALMENO.DroidApp.v2.Views
         {
             titleTV.Text = title;
             titleTV.TextSize= fontsize;
-            // Caps are only switched on, never off, so passing false later leaves an earlier true
-            // in place.
             if (textAllCaps)
             {
                 titleTV.SetAllCaps(true);
             }
+            else
+            {
+                titleTV.SetAllCaps(false);
+            }
             titleTV.SetTextColor(Color.ParseColor(textcolor));
 
-            // Left-aligned text puts the icon on the right, and the other way round. The hidden
-            // side is never made visible again, so switching alignment on a reused view leaves
-            // both icons hidden.
+            // Left-aligned text puts the icon on the right, and the other way round; the side in
+            // use is shown again, as a reused view may have hidden it.
             if (textAlignmentLeft)
             {
+                iconTVRight.Visibility = Android.Views.ViewStates.Visible;
                 iconTVRight.Text = icon;
                 iconTVRight.TextSize= fontsize+1;
                 iconTVRight.SetTextColor(Color.ParseColor(iconcolor));
@@ -87,6 +89,7 @@ namespace CALMENO.DroidApp.v2.Views
             }
             else
             {
+                iconTVLeft.Visibility = Android.Views.ViewStates.Visible;
                 iconTVLeft.Text = icon;
                 iconTVLeft.TextSize = fontsize+1;
                 iconTVLeft.SetTextColor(Color.ParseColor(iconcolor));

@@ -35,8 +35,8 @@ namespace CALMENO.DroidApp.v2.Views
         protected override void OnDraw(Canvas canvas)
         {
             base.OnDraw(canvas);
-            // The canvas is only valid during this draw pass; keeping it lets DrawRatio reuse it,
-            // but drawing outside OnDraw does not reach the screen.
+            // The canvas is only valid during this draw pass, so a new ratio asks for a new pass
+            // instead of drawing on it later.
             this.canvas = canvas;
             DrawSignal();
         }
@@ -116,12 +116,12 @@ namespace CALMENO.DroidApp.v2.Views
         public void SetRatio(int ratio)
         {
             this.ratio = ratio;
+            Invalidate();
         }
 
         public void DrawRatio(int ratio)
         {
             SetRatio(ratio);
-            DrawSignal();
         }
     }
 }

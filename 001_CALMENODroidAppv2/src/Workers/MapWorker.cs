@@ -287,7 +287,7 @@ namespace CALMENO.DroidApp.v2.Workers
             layer.SetProperties(
                 PropertyFactory.IconImage("ICON_RED"),
                 PropertyFactory.IconAllowOverlap((Java.Lang.Boolean)true),
-                PropertyFactory.IconAnchor("ICON_ANCHOR_BOTTOM"),
+                PropertyFactory.IconAnchor("bottom"),
                 PropertyFactory.IconIgnorePlacement((Java.Lang.Boolean)true));
             layer.Filter = Expression.Eq(
                 Expression.Get("icontype"),
@@ -298,7 +298,7 @@ namespace CALMENO.DroidApp.v2.Workers
             layerGreen.SetProperties(
                 PropertyFactory.IconImage("ICON_GREEN"),
                 PropertyFactory.IconAllowOverlap((Java.Lang.Boolean)true),
-                PropertyFactory.IconAnchor("ICON_ANCHOR_BOTTOM"),
+                PropertyFactory.IconAnchor("bottom"),
                 PropertyFactory.IconIgnorePlacement((Java.Lang.Boolean)true));
 
             layerGreen.Filter = Expression.Eq(
@@ -310,7 +310,7 @@ namespace CALMENO.DroidApp.v2.Workers
             layerBlue.SetProperties(
                 PropertyFactory.IconImage("ICON_BLUE"),
                 PropertyFactory.IconAllowOverlap((Java.Lang.Boolean)true),
-                PropertyFactory.IconAnchor("ICON_ANCHOR_BOTTOM"),
+                PropertyFactory.IconAnchor("bottom"),
                 PropertyFactory.IconIgnorePlacement((Java.Lang.Boolean)true));
 
             layerBlue.Filter = Expression.Eq(
@@ -322,7 +322,7 @@ namespace CALMENO.DroidApp.v2.Workers
             layerYellow.SetProperties(
                 PropertyFactory.IconImage("ICON_YELLOW"),
                 PropertyFactory.IconAllowOverlap((Java.Lang.Boolean)true),
-                PropertyFactory.IconAnchor("ICON_ANCHOR_BOTTOM"),
+                PropertyFactory.IconAnchor("bottom"),
                 PropertyFactory.IconIgnorePlacement((Java.Lang.Boolean)true));
 
             layerYellow.Filter = Expression.Eq(
@@ -334,7 +334,7 @@ namespace CALMENO.DroidApp.v2.Workers
             layerBlack.SetProperties(
                 PropertyFactory.IconImage("ICON_BLACK"),
                 PropertyFactory.IconAllowOverlap((Java.Lang.Boolean)true),
-                PropertyFactory.IconAnchor("ICON_ANCHOR_BOTTOM"),
+                PropertyFactory.IconAnchor("bottom"),
                 PropertyFactory.IconIgnorePlacement((Java.Lang.Boolean)true));
 
             layerBlack.Filter = Expression.Eq(
@@ -346,7 +346,7 @@ namespace CALMENO.DroidApp.v2.Workers
             layerPurple.SetProperties(
                 PropertyFactory.IconImage("ICON_PURPLE"),
                 PropertyFactory.IconAllowOverlap((Java.Lang.Boolean)true),
-                PropertyFactory.IconAnchor("ICON_ANCHOR_BOTTOM"),
+                PropertyFactory.IconAnchor("bottom"),
                 PropertyFactory.IconIgnorePlacement((Java.Lang.Boolean)true));
 
             layerPurple.Filter = Expression.Eq(
