@@ -192,8 +192,10 @@ namespace CALMENO.DroidApp.v2
                 }
 
                 // The main screen opens only on the success path, because the failure branch
-                // returns before reaching this line.
+                // returns before reaching this line. The splash then closes, so it is not resumed
+                // (and the whole start rerun) when the main screen goes.
                 StartActivity(new Intent(Android.App.Application.Context, typeof(MainActivity)));
+                Finish();
             });
         }
 

@@ -231,6 +231,24 @@ namespace CALMENO.Tests
 
             AppFixture.WaitFor(() => anna.Addresses.Any(a => a.streetaddress.EndsWith("ул. Речная, 18") && a.flatoroffice == "9"));
             AppFixture.WaitFor(() => Value(Resource.Id.addressesButton) == count.ToString());
+
+            // Another one, and the catalog tab tapped at once while it is being saved.
+            AppFixture.Click(Resource.Id.addressesButton);
+            AppFixture.WaitFor(() => AppFixture.Find<View>(Resource.Id.selectadresdesaveaddress) != null);
+            AppFixture.Click(Resource.Id.selectadresdesaveaddress);
+            AppFixture.Type(Resource.Id.streetinput, "Речная");
+            AppFixture.WaitFor(() => AppFixture.Find<RecyclerView>(Resource.Id.hintsRV)?.ChildCount > 0);
+            Runtime.Invoke(() => AppFixture.Row(Resource.Id.hintsRV, 0).PerformClick());
+            AppFixture.Type(Resource.Id.flatinput, "10");
+            mark = Runtime.Lines.Count;
+            Runtime.Invoke(() =>
+            {
+                AppFixture.Click(Resource.Id.submitbutton);
+                AppFixture.Tab(Resource.Id.navigation_catalog);
+            });
+            AppFixture.WaitFor(() => anna.Addresses.Any(a => a.flatoroffice == "10"));
+            AppFixture.WaitFor(() => Runtime.Dialogs.All(d => d.FindViewById(Resource.Id.dialog_pleasewait_message) == null));
+            Assert.DoesNotContain(Runtime.Lines.Skip(mark), l => l.StartsWith("error "));
         }
 
         /// <summary>

@@ -120,6 +120,8 @@ namespace CALMENO.DroidApp.v2.Fragments
             bonusGiftBlock = view.FindViewById<GiftView>(Resource.Id.bonun_gift_view);
             selectGiftForBonusBtn = view.FindViewById<AppCompatButton>(Resource.Id.cart_bonusgift_btn);
             selectGiftForBonusBtn.Click += SelectGiftForBonusBtn_Click;
+            // The flag is reset with each new view, so Initalize binds the new view's widgets.
+            initalized = false;
             return view;
         }
 
@@ -134,8 +136,8 @@ namespace CALMENO.DroidApp.v2.Fragments
             // Guests (demo mode) and empty carts skip the syncing and only get the blank prompt.
             if (!App.DemoMode && App.Store.Cart.Rows.Any())
             {
-                // Initalize binds the click handlers and adapters only once. Running it again on
-                // every resume would attach them twice.
+                // Initalize binds the click handlers and adapters only once per view. Running it
+                // again on every resume would attach them twice.
                 if (!initalized) Initalize();
                 // The totals are shown from the data already held before the server sync runs,
                 // then redrawn in SetContent.
@@ -208,6 +210,7 @@ namespace CALMENO.DroidApp.v2.Fragments
             checkoutBtn = view.FindViewById<InfoButtonView>(Resource.Id.cart_checkoutview);
             checkoutBtn.SetParams("Оформить заказ", () =>
                 ParentActivity.ReplaceFragment(FragmentType.Checkout, null));
+            initalized = true;
         }
 
         private void SetContent()
@@ -303,7 +306,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                 // The hint shows the upper limit, for example "из 500" when MaxBonusToDebit is
                 // 500.
                 bonusInput.Setparams("Потратить бонусные баллы", $"из {App.Store.MaxBonusToDebit}",
-                    App.Store.BonusDebit.ToString(),"Промокод/Сертификат",
+                    App.Store.BonusDebit.ToString(),"Бонусы",
                     (input =>
                     {
                         var v = input.Str2Int();

@@ -212,7 +212,7 @@ namespace CALMENO.DroidApp.v2.Fragments
 
                     // Adapters and visibility must be changed on the UI thread; these fields were
                     // written from pool threads.
-                    Activity.RunOnUiThread(() =>
+                    Activity?.RunOnUiThread(() =>
                     {
                         // A null or empty review list hides the reviews list entirely; the "all
                         // reviews" button keeps the visibility it had before.

@@ -267,18 +267,22 @@ namespace CALMENO.DroidApp.v2.Fragments
                                             // otherwise nothing opens.
                                             if (Guid.TryParse(umsg.EntityId, out Guid massageid))
                                             {
+                                                CALMENO.ClassLibrary.Api.MessageResponse message = null;
                                                 _ = Task.Run(async () =>
                                                   {
                                                       await GUI.OperationPWFunc(null, async () =>
                                                       {
-                                                          var message = await App.Device.GetHtmlMessage(massageid);
+                                                          message = await App.Device.GetHtmlMessage(massageid);
+                                                      }, () =>
+                                                      {
+                                                          // The sheet is made and shown on the UI
+                                                          // thread, once the message is in.
                                                           if (message != null)
                                                           {
                                                               modal = new HtmlContentModal(message.Title, message.Message);
                                                               modal.Show(ParentActivity.SupportFragmentManager, modal.Tag);
                                                           }
-
-                                                      }, null);
+                                                      });
                                                   });
                                             }
                                             break;
@@ -417,6 +421,10 @@ namespace CALMENO.DroidApp.v2.Fragments
             {
                 aboutServiceBtn.Visibility = Android.Views.ViewStates.Gone;
             }
+            else
+            {
+                aboutServiceBtn.Visibility = Android.Views.ViewStates.Visible;
+            }
 
 
             //Подтверждение завершения заказа
@@ -432,10 +440,10 @@ namespace CALMENO.DroidApp.v2.Fragments
                 App.Store.ResetOrderResponse();
             }
 
-            // Nothing in the shown code sets initalized to true, so the fade-in and notification
-            // check run on every refresh.
+            // The fade-in and notification check run on the first refresh of each view only.
             if (!initalized)
             {
+                initalized = true;
                 FadeInView(contentcontainer);
 
                 CheckForNotifications();

@@ -175,12 +175,15 @@ namespace CALMENO.DroidApp.v2.Fragments.Base
                         addrId = await App.Store.Profile.AddAddress(a);
                     }, () =>
                     {
-                        // Set before the check, so a failed add still stores 0 as the selected
-                        // address.
-                        App.Store.SelectedDeliveryAddressId = addrId;
-                        // The callback runs on a worker thread, so UI work is marshalled back
-                        // here; Activity must still be attached.
-                        Activity.RunOnUiThread(() =>
+                        // Only a new address replaces the selected one, so a failed add keeps
+                        // the user's selection.
+                        if (addrId > 0)
+                        {
+                            App.Store.SelectedDeliveryAddressId = addrId;
+                        }
+                        // Activity is null once the user has left the screen, and then nothing
+                        // is shown.
+                        Activity?.RunOnUiThread(() =>
                         {
                             if (addrId > 0)
                             {
@@ -447,7 +450,7 @@ namespace CALMENO.DroidApp.v2.Fragments.Base
         }
 
         /// <summary>
-        /// An empty value hides the small title, not the big one.
+        /// An empty value hides the small title and the big one.
         /// </summary>
         public string BigTitle
         {
@@ -455,7 +458,7 @@ namespace CALMENO.DroidApp.v2.Fragments.Base
             {
                 if (String.IsNullOrEmpty(value))
                 {
-                    ShowTitle = false;
+                    ShowTitle = ShowBigTitle = false;
                 }
                 else if (ParentSet)
                 {
