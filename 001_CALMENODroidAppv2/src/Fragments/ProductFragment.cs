@@ -33,15 +33,23 @@ namespace CALMENO.DroidApp.v2.Fragments
 
         ReviewState reviewState;
 
+        // Android recreates the fragment through this constructor, with the Arguments kept.
+        public ProductFragment() : base("Product")
+        {
+        }
+
         public ProductFragment(object productId) : base("Product")
         {
             product = App.Store.GetProductById((int)productId);
             reviewState = null;
+            Arguments = new Bundle();
+            Arguments.PutInt("productId", (int)productId);
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
-            base.OnCreate(null);
+            base.OnCreate(savedInstanceState);
+            product = product ?? App.Store.GetProductById(Arguments.GetInt("productId"));
 
 
         }

@@ -29,6 +29,8 @@ namespace AndroidX.Fragment.App
 
         public FragmentActivity Activity { get; private set; }
 
+        public Bundle Arguments { get; set; }
+
         public Context Context => Activity;
 
         public Resources Resources => (Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to a context.")).Resources;
