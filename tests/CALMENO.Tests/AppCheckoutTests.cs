@@ -161,10 +161,20 @@ namespace CALMENO.Tests
             Assert.Equal($"- {2 * (first.MainPrice - first.MainPrice * 95 / 100)}₽", Text(Resource.Id.cart_discountsum));
             Assert.Equal(2, Badge());
 
+            // A stale catalogue is fetched again when the cart opens, and the cart waits for it.
             Start(user);
-            OpenCart(1);
-            Assert.Equal("2 ТОВАРОВ", Text(Resource.Id.cart_catalog_counter));
+            AppFixture.WaitFor(() => App.Store.Cart.Rows.Count == 1);
+            App.Store.Catalog.ProductSyncTime = System.DateTime.MinValue;
             var mark = Runtime.Lines.Count;
+            var release = _app.HoldServer();
+            AppFixture.Tab(Resource.Id.navigation_cart);
+            AppFixture.WaitForLine(mark, "dialog");
+            System.Threading.Thread.Sleep(300);
+            release();
+            OpenCart(1);
+            Assert.DoesNotContain(Runtime.Lines.Skip(mark), l => l.Contains("Ошибка"));
+            Assert.Equal("2 ТОВАРОВ", Text(Resource.Id.cart_catalog_counter));
+            mark = Runtime.Lines.Count;
             AppFixture.Click(Resource.Id.cart_clearallbtn);
             AppFixture.WaitForLine(mark, "Удалить все?");
             AppFixture.Press(DialogButtonType.Positive);
