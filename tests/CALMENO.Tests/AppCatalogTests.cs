@@ -239,10 +239,18 @@ namespace CALMENO.Tests
             AppFixture.Tab(Resource.Id.navigation_favs);
             Assert.Equal(anna.Favourites.Select(sku => P(sku).Name), Texts(Resource.Id.favouriteslistrw, Resource.Id.product_name));
             Tap(Resource.Id.favouriteslistrw, 0);
-            AppFixture.Click(Resource.Id.action_right);
+            // The heart of the product page, and the catalog tab at once while it is saved.
+            var mark = Runtime.Lines.Count;
+            Runtime.Invoke(() =>
+            {
+                AppFixture.Click(Resource.Id.action_right);
+                AppFixture.Tab(Resource.Id.navigation_catalog);
+            });
 
             AppFixture.WaitFor(() => !App.Store.ProductInFavourite("CAKE-001"));
             Assert.Equal(new[] { "CAKE-002" }, anna.Favourites);
+            AppFixture.WaitFor(() => Runtime.Dialogs.All(d => d.FindViewById(Resource.Id.dialog_pleasewait_message) == null));
+            Assert.DoesNotContain(Runtime.Lines.Skip(mark), l => l.StartsWith("error "));
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace CALMENO.DroidApp.v2.Adapters
 
             // The image loads in the background; a recycled holder may briefly show the previous
             // banner's image.
-            Task.Run(async () => await GUI.SetAsyncBitmap(bannerHolder.imageView, banner.imageRediz, true));
+            Task.Run(async () => await GUI.SetAsyncBitmap(bannerHolder.imageView, banner.imageRediz, true, () => bannerHolder.banner == banner));
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)

@@ -65,8 +65,9 @@ namespace CALMENO.DroidApp.v2.Adapters
             productHolder.cartButton.SetCount(cartrow.Quantity, false);
 
             string productthumbImageurl = App.Store.ProductThumbUrl(cartrow.Product.Page);
-            // The thumbnail loads asynchronously and may finish after the holder is rebound.
-            Task.Run(async () => await GUI.SetAsyncBitmap(productHolder.image, productthumbImageurl, true));
+            // The thumbnail loads asynchronously and may finish after the holder is rebound; then it
+            // is dropped.
+            Task.Run(async () => await GUI.SetAsyncBitmap(productHolder.image, productthumbImageurl, true, () => productHolder.line == cartrow));
         }
         /// <summary>
         /// Replaces the lines and redraws every row, which also refreshes totals that depend on

@@ -40,7 +40,7 @@ namespace CALMENO.DroidApp.v2.Adapters
             string fileName = category.BackgroundIcon;
             // The icon URL is built from the category's background icon file name.
             string url = App.Store.CategoryIconUrl(fileName);
-            Task.Run(async () => await GUI.SetAsyncBitmap(categoryHolder.image, url, true));
+            Task.Run(async () => await GUI.SetAsyncBitmap(categoryHolder.image, url, true, () => categoryHolder.category == category));
         }
 
 

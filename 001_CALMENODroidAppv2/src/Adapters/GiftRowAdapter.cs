@@ -53,7 +53,7 @@ namespace CALMENO.DroidApp.v2.Adapters
             var gift = this.giftSelections[position];
             cell.gift = gift;
             cell.giftName.Text = gift.Product.Name;
-            Task.Run(async () => await GUI.SetAsyncBitmap(cell.giftImage, App.Store.ProductThumbUrl(gift.Product.Page), true));
+            Task.Run(async () => await GUI.SetAsyncBitmap(cell.giftImage, App.Store.ProductThumbUrl(gift.Product.Page), true, () => cell.gift == gift));
 
 
             if (showPrices)

@@ -116,7 +116,7 @@ namespace CALMENO.DroidApp.v2.Adapters {
 
             // The task is not awaited, so binding returns before the thumbnail has loaded.
             var task = Task.Run(async () => {
-                await GUI.SetAsyncBitmap(productHolder.image, App.Store.ProductThumbUrl(product.Page), true);
+                await GUI.SetAsyncBitmap(productHolder.image, App.Store.ProductThumbUrl(product.Page), true, () => productHolder.product == product);
             });
         }
 

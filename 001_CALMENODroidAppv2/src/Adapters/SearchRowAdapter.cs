@@ -34,7 +34,7 @@ namespace CALMENO.DroidApp.v2.Adapters {
             holderView.prodPrices.SetParams(product.GetResultPriceForCityID(App.Store.CityId, App.Store.PriceIncrement), product.GetMainPriceForCityID(App.Store.CityId, App.Store.PriceIncrement), "₽");
             // Not awaited, so the row is shown before its thumbnail has loaded.
             var task = Task.Run(async () => {
-                await GUI.SetAsyncBitmap(holderView.prodImage, App.Store.ProductThumbUrl(product.Page), true);
+                await GUI.SetAsyncBitmap(holderView.prodImage, App.Store.ProductThumbUrl(product.Page), true, () => holderView.id == product.Id);
             });
 
         }

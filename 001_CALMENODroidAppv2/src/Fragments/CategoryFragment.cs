@@ -19,10 +19,15 @@ namespace CALMENO.DroidApp.v2.Fragments
     /// </summary>
     public class CategoryFragment : BaseFragment
     {
-        readonly Category category;
+        Category category;
         List<Product> products;
         RecyclerView itemsRV;
         ProductsRowAdapter productsAdapter;
+
+        // Android recreates the fragment through this constructor, with the Arguments kept.
+        public CategoryFragment() : base("Category")
+        {
+        }
 
         public CategoryFragment(object categoryId) : base("Category")
         {
@@ -30,13 +35,14 @@ namespace CALMENO.DroidApp.v2.Fragments
             // throws for any other type. An unknown id leaves category null, and OnResume then
             // fails.
             category = App.Store.GetCategoryById((int)categoryId);
+            Arguments = new Bundle();
+            Arguments.PutInt("categoryId", (int)categoryId);
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
-            // The saved state is deliberately not passed to the base class, so any restored state
-            // is discarded.
-            base.OnCreate(null);
+            base.OnCreate(savedInstanceState);
+            category = category ?? App.Store.GetCategoryById(Arguments.GetInt("categoryId"));
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -549,7 +549,9 @@ namespace CALMENO.DroidApp.v2.Fragments.Base
                                     await App.Store.AddRemoveFavourite(value);
                                 }, () =>
                                 {
-                                    ParentActivity.FavSKu = value;
+                                    // Once the user has left the page there is no header to update.
+                                    if (ParentSet)
+                                        ParentActivity.FavSKu = value;
                                 });
                             });
                         }
