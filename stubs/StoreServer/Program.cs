@@ -1,6 +1,7 @@
-// Stands in for the shop's backend, which can't be had here: the API routes that 002 and 003 call,
-// on http://127.0.0.1:5080 unless --urls says otherwise. SMS codes are written to the console in
-// place of an SMS gateway; orders are never paid, the pay links lead to a page of this server.
+// Stands in for the shop's backend, which can't be had here: the API routes that the geocoding
+// client and the store call, on http://127.0.0.1:5080 unless --urls says otherwise. SMS codes are
+// written to the console in place of an SMS gateway; orders are never paid, the pay links lead to
+// a page of this server.
 using System;
 using System.Collections.Generic;
 using System.IO;
