@@ -38,16 +38,15 @@ namespace CALMENO.StoreRepository
         internal bool _smsneed { get; set; } = false;
 
         /// <summary>
-        /// True when the name is NOT set, despite the name. UserName and the other getters test it
-        /// negated, so inverting it flips every caller.
+        /// True when the name is not set.
         /// </summary>
-        public bool UserNameIsSet { get { return string.IsNullOrEmpty(User.Name) ? true : false; } }
+        public bool UserNameIsNotSet { get { return string.IsNullOrEmpty(User.Name) ? true : false; } }
 
         public string UserName
         {
             get
             {
-                if (!UserNameIsSet)
+                if (!UserNameIsNotSet)
                 {
                     return User.Name;
                 }
@@ -63,8 +62,8 @@ namespace CALMENO.StoreRepository
         }
 
         /// <summary>
-        /// Stricter than UserNameIsSet: whitespace-only names and names shorter than 3 characters
-        /// also count as empty. For example, "Ян" is empty here but set for UserNameIsSet.
+        /// Stricter than UserNameIsNotSet: whitespace-only names and names shorter than 3 characters
+        /// also count as empty. For example, "Ян" is empty here but set for UserNameIsNotSet.
         /// </summary>
         public bool UserNameEmpty { get { return string.IsNullOrWhiteSpace(User.Name) || User.Name.Length < 3 ? true : false; } }
 
