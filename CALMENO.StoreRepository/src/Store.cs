@@ -1085,13 +1085,13 @@ namespace CALMENO.StoreRepository
 					_selectedDate = ds.FirstOrDefault();
 				foreach(var date in ds)
 				{
-				var ivs = _selecteddelivery.GetDeliveryRule(date, zoneid);
+				var rule = _selecteddelivery.GetDeliveryRule(date, zoneid);
 				var diis = new DateIntervals()
 				{
 					Id = i,
 					Date = date,
-					DefaultIntervalTZ = ivs.IntervalGroup.DefaultIntervalTZ,
-					Intervals = ivs.GetIntervalsByOrdered(date)
+					DefaultIntervalTZ = rule.IntervalGroup.DefaultIntervalTZ,
+					Intervals = rule.GetIntervalsByOrdered(date)
 				};
 				if (date == _selectedDate)
 				{
