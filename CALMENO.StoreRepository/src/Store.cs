@@ -84,15 +84,14 @@ namespace CALMENO.StoreRepository
 			if (id != CityId)
 				Search = new Search();
 			_citysettodefault = setdefault;
-			int citynumber;
 			// The city id is pushed into catalog, cart and delivery together so pricing and
 			// delivery lookups agree.
-			Catalog.City = citynumber = Cart.City = Delivery.SelectedCity = id;
+			Catalog.City = Cart.City = Delivery.SelectedCity = id;
 			if (setuserproflleparams)
 			{
 				// Selections and delivery sync time are reset only when the city actually changes.
 				// This sends the next SyncSelectedCity to the server.
-				if (Profile.City != id || Delivery == null || Delivery.City?.Id != citynumber)
+				if (Profile.City != id || Delivery == null || Delivery.City?.Id != id)
 				{
 					Delivery.ResetSyncTime();
 					ResetSelections();
@@ -2024,7 +2023,7 @@ namespace CALMENO.StoreRepository
 		{
 			get
 			{
-				var orderinfo = new Order()
+				var order = new Order()
 				{
 					statuschanged = DateTime.Now,
 					cityId = CityId,
@@ -2032,22 +2031,21 @@ namespace CALMENO.StoreRepository
 				};
 				// Birthdays more than 100 years back are clamped to exactly 100 years ago, so an
 				// unset or default DateTime never reaches the order.
-				orderinfo.clientBirthday = Profile.User.BirthDay < DateTime.Now.AddYears(-100) ? DateTime.Now.AddYears(-100) : Profile.User.BirthDay;
-				orderinfo.allPromodiscount = Cart.AllDiscountPromoOnly(Profile.UserDiscount) + Cart.AllDiscountPersonalOnly(Profile.UserDiscount);
-				orderinfo.clientEmail = Profile.User.Email;
-				orderinfo.clientPhone = Profile.User.Phone;
-				orderinfo.clientIP = ClientString;
-				orderinfo.clientName = Profile.User.Name;
-				orderinfo.orderFastLink = Guid.NewGuid().ToString() + "-" + Guid.NewGuid().ToString();
-				orderinfo.clientsex = 'U';
-				orderinfo.comment = UserComment;
-				orderinfo.orderstatus = "sended";
-				orderinfo.orderdate = DateTime.Now;
-				orderinfo.smsneed = Profile._smsneed;
-				orderinfo.orderItems = new List<OrderItemLine>();
-				orderinfo.bonus_credit = BonusCredit;
-				orderinfo.bonus_debit = BonusDebit;
-				var order = orderinfo;
+				order.clientBirthday = Profile.User.BirthDay < DateTime.Now.AddYears(-100) ? DateTime.Now.AddYears(-100) : Profile.User.BirthDay;
+				order.allPromodiscount = Cart.AllDiscountPromoOnly(Profile.UserDiscount) + Cart.AllDiscountPersonalOnly(Profile.UserDiscount);
+				order.clientEmail = Profile.User.Email;
+				order.clientPhone = Profile.User.Phone;
+				order.clientIP = ClientString;
+				order.clientName = Profile.User.Name;
+				order.orderFastLink = Guid.NewGuid().ToString() + "-" + Guid.NewGuid().ToString();
+				order.clientsex = 'U';
+				order.comment = UserComment;
+				order.orderstatus = "sended";
+				order.orderdate = DateTime.Now;
+				order.smsneed = Profile._smsneed;
+				order.orderItems = new List<OrderItemLine>();
+				order.bonus_credit = BonusCredit;
+				order.bonus_debit = BonusDebit;
 				if (!Cart.CartHasCertificates)
 				{
 					int deliveryId;
