@@ -778,7 +778,7 @@ namespace CALMENO.StoreRepository
 			get
 			{
 				if (CartDigitalOnly)
-					return new List<DeliveryPayment>(){ new DeliveryPayment(){ Name = "Оплата только онлайн", Id = 1 }};
+					return new List<DeliveryPayment>(){ new DeliveryPayment(){ Name = "Оплата только онлайн", Id = (int)PaymentType.Online }};
 				return _selecteddelivery.GetPaymentGroup(_selecteddelivery.SelfDelivery ? _selectedcitySelfAddress.Id : _selecteddeliveryZone.Id).Payments;
 			}
 		}
@@ -810,7 +810,7 @@ namespace CALMENO.StoreRepository
 			get
 			{
 				if (CartDigitalOnly)
-					return 1;
+					return (int)PaymentType.Online;
 				var zoneid = _selecteddelivery.SelfDelivery ? _selectedcitySelfAddress.Id : _selecteddeliveryZone.Id;
 				// The cached payment is replaced by the first one of the group once it no longer
 				// belongs to the current zone's payment group, for example after the zone or
@@ -1687,10 +1687,9 @@ namespace CALMENO.StoreRepository
 				if (File.Exists(cartfilejson))
 				{
 					var cartjson = JsonConvert.DeserializeObject<CartJson>(Encoding.UTF8.GetString(await ReadFileAsync(cartfilejson)));
-					// The local cart expires after 3 days. This literal duplicates
-					// _cartdaystostore. Restored rows use withsync false, and SyncUserCart below
-					// saves once at the end.
-					if (cartjson.UpdatedDate.AddDays(3) > DateTime.Now)
+					// The local cart expires after _cartdaystostore days. Restored rows use
+					// withsync false, and SyncUserCart below saves once at the end.
+					if (cartjson.UpdatedDate.AddDays(_cartdaystostore) > DateTime.Now)
 					{
 						if (cartjson.CartRows.Any())
 						{
@@ -2210,7 +2209,7 @@ namespace CALMENO.StoreRepository
 					order.Delivery = "Доставка на электронную почту";
 					order.address = order.clientEmail;
 					order.dateselected = DateTime.Today;
-					order.paymentid = 1;
+					order.paymentid = (int)PaymentType.Online;
 					order.paymenttype = "Оплата онлайн";
 					foreach (var row in Cart.Rows.Where(r => r.Product.IsCertificate))
 					{
