@@ -731,18 +731,18 @@ namespace CALMENO.DroidApp.v2
 
         public string GetPathToImage(Android.Net.Uri uri)
         {
-            string path = "";
+            string mediaId = "";
             using (var cursor = ContentResolver.Query(uri, null, null, null, null))
             {
                 cursor.MoveToFirst();
                 string document_id = cursor.GetString(0);
                 // Takes the part after the last colon of the document id, e.g. "image:42" gives
                 // "42", and uses it as the media id.
-                path = document_id.Substring(document_id.LastIndexOf(":") + 1);
+                mediaId = document_id.Substring(document_id.LastIndexOf(":") + 1);
             }
             string image = null;
             string sel = MediaStore.Images.Media.InterfaceConsts.Id + " =? ";
-            using (var cursor = ContentResolver.Query(MediaStore.Images.Media.ExternalContentUri, null, sel, new string[] { path }, null))
+            using (var cursor = ContentResolver.Query(MediaStore.Images.Media.ExternalContentUri, null, sel, new string[] { mediaId }, null))
             {
                 if (cursor == null)
                 {

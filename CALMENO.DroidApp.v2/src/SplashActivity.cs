@@ -61,7 +61,7 @@ namespace CALMENO.DroidApp.v2
             
             if(!isInit)
             {
-                var fbApp2 = FirebaseApp.InitializeApp(Android.App.Application.Context);
+                FirebaseApp.InitializeApp(Android.App.Application.Context);
             }
         }
         private void InitEnviroment()
@@ -93,16 +93,16 @@ namespace CALMENO.DroidApp.v2
             // AppIdentity is a GUID created on first launch and kept in Preferences. Every later
             // launch reuses the same value, and it is passed to the store and the file cache as
             // the device identity.
-            var newToken = string.Empty;
+            var appIdentity = string.Empty;
 
             if (Preferences.ContainsKey("AppIdentity"))
             {
-                newToken = Preferences.Get("AppIdentity", null);
+                appIdentity = Preferences.Get("AppIdentity", null);
             }
             else
             {
-                newToken = Guid.NewGuid().ToString();
-                Preferences.Set("AppIdentity", newToken);
+                appIdentity = Guid.NewGuid().ToString();
+                Preferences.Set("AppIdentity", appIdentity);
             }
             
             // The logger, REST client and services are rebuilt on every OnResume, each using the
@@ -113,14 +113,14 @@ namespace CALMENO.DroidApp.v2
             
             App.REST = new CALMENO.RestLibrary.RESTClient(App.Log);
             App.Store = new CALMENO.StoreRepository.Store(App.Log, App.REST, $"Android App v{Xamarin.Essentials.VersionTracking.CurrentVersion}",
-                System.IO.Path.GetTempPath(), newToken);
+                System.IO.Path.GetTempPath(), appIdentity);
             App.Device = new CALMENO.StoreRepository.Device(DeviceType.Android, App.Log, App.REST);
             
             App.Geocoding = new GeocodingSerive(App.Log, App.REST);
             
             Com.Mapbox.Mapboxsdk.Mapbox.GetInstance(this, "YOUR_MAPBOX_ACCESS_TOKEN");
 
-            App.Files = new CacheLibrary.FileDownloadAndCache(newToken, System.IO.Path.GetTempPath(), App.Log);
+            App.Files = new CacheLibrary.FileDownloadAndCache(appIdentity, System.IO.Path.GetTempPath(), App.Log);
             
             // Push extras are read from the intent only when GMS is present. NotificationType and
             // EntityId are added only when both are present.

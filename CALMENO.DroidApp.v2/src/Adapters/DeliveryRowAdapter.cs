@@ -36,12 +36,12 @@ namespace CALMENO.DroidApp.v2.Adapters
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            CityDelivery deliveryCityBase = this.cityDeliveries[position];
+            CityDelivery delivery = this.cityDeliveries[position];
 
             var viewholder = (ViewHolders.RadioViewHolder)holder;
 
             // The second text line is the delivery type converted by GetString.
-            viewholder.SetParams(deliveryCityBase.Id, deliveryCityBase.Id == selectedDelivery, deliveryCityBase.Name, deliveryCityBase.DeliveryType.GetString());
+            viewholder.SetParams(delivery.Id, delivery.Id == selectedDelivery, delivery.Name, delivery.DeliveryType.GetString());
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)

@@ -109,10 +109,10 @@ namespace CALMENO.DroidApp.v2.Adapters
 
             // The callback runs before the local selection changes; disabled rows never reach
             // here.
-            var holder = new GiftViewHolder(itemView, (GiftSelection i) =>
+            var holder = new GiftViewHolder(itemView, (GiftSelection selection) =>
             {
-                selectionAction(i);
-                this.SetSelected(i);
+                selectionAction(selection);
+                this.SetSelected(selection);
             })
             {
                 giftRadio = radioButton,

@@ -50,14 +50,14 @@ namespace CALMENO.DroidApp.v2.Adapters
         {
             var itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.message_row, parent, false);
 
-            var load = itemView.FindViewById<TextView>(Resource.Id.message_date);
+            var date = itemView.FindViewById<TextView>(Resource.Id.message_date);
             var unread = itemView.FindViewById<ImageView>(Resource.Id.message_dot);
             var title = itemView.FindViewById<TextView>(Resource.Id.message_title);
             var text = itemView.FindViewById<TextView>(Resource.Id.message_text);
 
             var holder = new MessageViewHolder(itemView)
             {
-                messageDate = load,
+                messageDate = date,
                 messageUnread = unread,
                 messageTitle = title,
                 messageText = text

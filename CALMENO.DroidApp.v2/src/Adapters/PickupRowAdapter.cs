@@ -39,9 +39,9 @@ namespace CALMENO.DroidApp.v2.Adapters
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var pickup = pickups[position];
-            var paymentholder = holder as RadioViewHolder;
+            var pickupholder = holder as RadioViewHolder;
             // The title is the address and the text is the pickup company's string.
-            paymentholder.SetParams(
+            pickupholder.SetParams(
                 pickup.Id, 
                 pickup.Id == selectedPickupId, 
                 pickup.Address, 

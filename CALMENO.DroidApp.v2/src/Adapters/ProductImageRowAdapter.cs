@@ -43,11 +43,11 @@ namespace CALMENO.DroidApp.v2.Adapters
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var imageurl = imgageUrls[position];
-            var bannerHolder = holder as ImageRowView;
+            var imageHolder = holder as ImageRowView;
             // With no callback the holder's action is left as it was, so a click does nothing.
             if (clickAction != null)
-                bannerHolder.clickAction = () => clickAction(imageurl);
-            System.Threading.Tasks.Task.Run(async () => await GUI.SetAsyncBitmap(bannerHolder.imageView, imageurl, false));
+                imageHolder.clickAction = () => clickAction(imageurl);
+            System.Threading.Tasks.Task.Run(async () => await GUI.SetAsyncBitmap(imageHolder.imageView, imageurl, false));
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)

@@ -246,11 +246,11 @@ namespace CALMENO.DroidApp.v2.Fragments
             // they are passed to.
             CartRowAdapter cartrowsAdapter=null;
             cartrowsAdapter =
-                new CartRowAdapter(App.Store.Cart.Rows, (id, n, clear) =>
+                new CartRowAdapter(App.Store.Cart.Rows, (id, name, digital) =>
                 {
                     // After a quantity change, the promo and bonus blocks are redrawn because a
                     // gift's availability and the maximum bonus debit depend on the cart contents.
-                    AddToCart(id, null, clear, () =>
+                    AddToCart(id, null, digital, () =>
                     {
                         GUI.UpdateBadge();
                         cartrowsAdapter.SetLines(App.Store.Cart.Rows);
@@ -493,11 +493,11 @@ namespace CALMENO.DroidApp.v2.Fragments
             Task.WaitAll(exTasks);
         }
 
-        public void OnValueChange(Java.Lang.Object p0, float p1, bool p2)
+        public void OnValueChange(Java.Lang.Object slider, float value, bool fromUser)
         {
             // The slider reports a float; the fraction is cut off, so the debit is always a whole
             // number of points, from 0 up to MaxBonusToDebit.
-            var v = (int) p1;
+            var v = (int) value;
             // Setting BonusDebit re-renders every block. SetBonusBlock sets the slider value
             // again, so any code that changes the slider here has to avoid looping back into this
             // handler.

@@ -193,7 +193,7 @@ namespace CALMENO.DroidApp.v2.Fragments
             // static fields.
             Task.Run(async () =>
             {
-                Task[] completedTasks = new Task[3]
+                Task[] loadTasks = new Task[3]
                 {
                     Task.Factory.StartNew(
                         async () => {
@@ -214,7 +214,7 @@ namespace CALMENO.DroidApp.v2.Fragments
 
                 // The UI is filled only after all three loads finish, so one slow request holds
                 // back the reviews and the extra images alike.
-                await Task.Factory.ContinueWhenAll(completedTasks, (tasks) => {
+                await Task.Factory.ContinueWhenAll(loadTasks, (tasks) => {
 
                     App.Log.LogInfo("sync completed");
 
@@ -260,7 +260,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                     });
                 });
 
-                Task.WaitAll(completedTasks);
+                Task.WaitAll(loadTasks);
 
              
            });

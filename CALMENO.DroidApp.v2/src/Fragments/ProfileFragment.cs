@@ -468,7 +468,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                 {
                     if (orderDetails != null)
                     {
-                        Action a = () =>
+                        Action button1Action = () =>
                         {
                             App.Store.AddToCartByListSKU(orderDetails.orderItems.Select(oi => new SKUQuantity() { Quantity = oi.Quantity, SKU = oi.SKU }).ToList());
 
@@ -480,12 +480,12 @@ namespace CALMENO.DroidApp.v2.Fragments
                         var icon1 = "cc_arrowclock_white";
 
 
-                        var text2button = "Отменить заказ";
+                        var text3button = "Отменить заказ";
                         // Resolves the drawable id by name at runtime; GetIdentifier returns 0
                         // when the name is not found.
-                        var icon2 = Resources.GetIdentifier("cc_xcircle", "drawable", Android.App.Application.Context.PackageName);
+                        var icon3id = Resources.GetIdentifier("cc_xcircle", "drawable", Android.App.Application.Context.PackageName);
 
-                        Action a2 = null, a3 = null;
+                        Action button2Action = null, button3Action = null;
 
                         // Only new or awaiting-payment orders offer payment or cancellation. A
                         // paid one gets cancel as its first button; an unpaid one gets bank
@@ -496,7 +496,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                             {
                                 text1button = "Отменить заказ";
                                 icon1 = "cc_xcircle_white";
-                                a = () =>
+                                button1Action = () =>
                                 {
                                     CancelOrderAction(orderDetails.Id);
                                 };
@@ -505,16 +505,16 @@ namespace CALMENO.DroidApp.v2.Fragments
                             {
                                 text1button = "Оплатить онлайн";
                                 icon1 = "cc_wallet_white";
-                                a = () =>
+                                button1Action = () =>
                                 {
                                     GoPayment(orderDetails, Enums.PaymentProvider.MariaBank);
                                 };
 
-                                a2 = () =>
+                                button2Action = () =>
                                 {
                                     GoPayment(orderDetails, Enums.PaymentProvider.NSPK);
                                 };
-                                a3 = () =>
+                                button3Action = () =>
                                 {
                                     CancelOrderAction(orderDetails.Id);
                                 };
@@ -523,7 +523,7 @@ namespace CALMENO.DroidApp.v2.Fragments
 
                         var icon1id = Resources.GetIdentifier(icon1, "drawable", Android.App.Application.Context.PackageName);
 
-                        modal = new OrderDetailsModal($"Заказ {orderDetails.Id}", orderDetails, a, text1button, icon1id, a2, a3, text2button, icon2);
+                        modal = new OrderDetailsModal($"Заказ {orderDetails.Id}", orderDetails, button1Action, text1button, icon1id, button2Action, button3Action, text3button, icon3id);
 
                         modal.Show(ParentActivity.SupportFragmentManager, modal.Tag);
                     }

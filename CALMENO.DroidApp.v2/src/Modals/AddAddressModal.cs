@@ -118,7 +118,7 @@ namespace CALMENO.DroidApp.v2.Modals
                     if (hints != null && hints.Any()) {
                         Activity.RunOnUiThread(() => {
                             this.hintsRV.Visibility = ViewStates.Visible;
-                            HintRowAdapter hintas = new HintRowAdapter(hints, (h) => {
+                            HintRowAdapter hintsAdapter = new HintRowAdapter(hints, (h) => {
                                 this.manualchange = false;
                                 // Setting Value here may fire InputChanged again, which would
                                 // reset coordinate and manualchange; the assignments after it run
@@ -130,7 +130,7 @@ namespace CALMENO.DroidApp.v2.Modals
                                 this.mapWorker.MoveToPosition = this.coordinate;
                                 this.mapWorker.CenterMapAndSetFeature(coordinate, 13);
                             });
-                            hintsRV.SetAdapter(hintas);
+                            hintsRV.SetAdapter(hintsAdapter);
                             hintsRV.BringToFront();
                         });
                     }

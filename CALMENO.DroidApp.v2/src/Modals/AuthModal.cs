@@ -287,10 +287,11 @@ namespace CALMENO.DroidApp.v2.Modals
         
 
         /// <summary>
-        /// param1 and param2 are the phone number and code when sms is true, and the login and
-        /// password otherwise. The progress modal is shown here and hidden in InitLoginOrShowError.
+        /// loginOrNumber and passOrCode are the phone number and code when sms is true, and the
+        /// login and password otherwise. The progress modal is shown here and hidden in
+        /// InitLoginOrShowError.
         /// </summary>
-        private async Task GetTokenAndEnter(string param1, string param2, bool sms)
+        private async Task GetTokenAndEnter(string loginOrNumber, string passOrCode, bool sms)
         {
             bool error = false;
             string errortext = string.Empty;
@@ -304,7 +305,7 @@ namespace CALMENO.DroidApp.v2.Modals
 
             if (sms)
             {
-                RESTResponse rr = await App.Store.Profile.RequestTokenBySMS(Tools.GetPhoneNumberFromString(param1), param2);
+                RESTResponse rr = await App.Store.Profile.RequestTokenBySMS(Tools.GetPhoneNumberFromString(loginOrNumber), passOrCode);
 
                 // Only the SMS branch catches exceptions. Any failure here still reaches
                 // InitLoginOrShowError with a generic message.
@@ -341,7 +342,7 @@ namespace CALMENO.DroidApp.v2.Modals
             }
             else
             {
-                RESTResponse rr = await App.Store.Profile.RequestTokenByLogin(param1, param2);
+                RESTResponse rr = await App.Store.Profile.RequestTokenByLogin(loginOrNumber, passOrCode);
 
                 if (rr.HttpStatusCode == System.Net.HttpStatusCode.OK)
                 {

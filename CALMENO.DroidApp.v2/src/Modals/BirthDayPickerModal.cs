@@ -177,10 +177,10 @@ namespace CALMENO.DroidApp.v2.Modals
                 try
                 {
                     var child = yearPicker.GetChildAt(i);
-                    var etMonthPicker = child as EditText;
-                    etMonthPicker.SetTextColor(Color.ParseColor("#212121"));
-                    etMonthPicker.SetFilters(new IInputFilter[0]);
-                    etMonthPicker.SetTextSize(Android.Util.ComplexUnitType.Dip, 18);
+                    var etYearPicker = child as EditText;
+                    etYearPicker.SetTextColor(Color.ParseColor("#212121"));
+                    etYearPicker.SetFilters(new IInputFilter[0]);
+                    etYearPicker.SetTextSize(Android.Util.ComplexUnitType.Dip, 18);
                     yearPicker.Invalidate();
                 }
                 catch (Exception)

@@ -203,12 +203,12 @@ namespace CALMENO.DroidApp.v2.Modals
         /// A single-pointer event has no second index, which throws; that case returns 0 and counts
         /// as no pinch.
         /// </summary>
-        private float Distance(MotionEvent eventA)
+        private float Distance(MotionEvent motionEvent)
         {
             try
             {
-                float x = eventA.GetX(0) - eventA.GetX(1);
-                float y = eventA.GetY(0) - eventA.GetY(1);
+                float x = motionEvent.GetX(0) - motionEvent.GetX(1);
+                float y = motionEvent.GetY(0) - motionEvent.GetY(1);
                 return (float)Math.Sqrt(x * x + y * y);
             }
             catch
@@ -217,10 +217,10 @@ namespace CALMENO.DroidApp.v2.Modals
             }
         }
 
-        private PointF Middle(MotionEvent eventB)
+        private PointF Middle(MotionEvent motionEvent)
         {
-            float x = eventB.GetX(0) + eventB.GetX(1);
-            float y = eventB.GetY(0) + eventB.GetY(1);
+            float x = motionEvent.GetX(0) + motionEvent.GetX(1);
+            float y = motionEvent.GetY(0) + motionEvent.GetY(1);
             return new PointF(x / 2, y / 2);
         }
 

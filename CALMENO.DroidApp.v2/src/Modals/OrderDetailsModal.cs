@@ -144,9 +144,9 @@ namespace CALMENO.DroidApp.v2.Modals
                     // Dashes are stripped before parsing, so "8-900-123-45-67" parses as
                     // 89001234567; a last word that is still not a whole number hides the courier
                     // box.
-                    string id = parts.Last().Replace("-","");
+                    string phoneNumber = parts.Last().Replace("-","");
 
-                    if (Int64.TryParse(id, out number))
+                    if (Int64.TryParse(phoneNumber, out number))
                     {
                         TextView phonenumberdescription = inflatedView.FindViewById<TextView>(Resource.Id.manageorderphonenumberdescription);
                         phonenumberdescription.Text = parts.First();
@@ -158,7 +158,7 @@ namespace CALMENO.DroidApp.v2.Modals
                                 {
                                     // The dial URI uses the number without dashes, which keeps any
                                     // leading zeros and a "+" sign of the shown number.
-                                    Android.Net.Uri Phone = Android.Net.Uri.Parse("tel:" + id);
+                                    Android.Net.Uri Phone = Android.Net.Uri.Parse("tel:" + phoneNumber);
                                     // ActionDial opens the dialer with the number filled in and
                                     // does not place the call itself.
                                     Android.Content.Intent CallIntent = new Android.Content.Intent(Android.Content.Intent.ActionDial, Phone);

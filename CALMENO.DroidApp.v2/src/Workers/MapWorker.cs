@@ -170,7 +170,7 @@ namespace CALMENO.DroidApp.v2.Workers
             MoveMapToSetPosition(zoom);
         }
 
-        public void OnLocationCameraTransitionCanceled(int p0)
+        public void OnLocationCameraTransitionCanceled(int cameraMode)
         {
             App.Log.LogInfo(nameof(MapWorker), "Camera transition canceled");
         }
@@ -178,7 +178,7 @@ namespace CALMENO.DroidApp.v2.Workers
         /// <summary>
         /// After a location-camera transition, the camera target is reported as the chosen point.
         /// </summary>
-        public void OnLocationCameraTransitionFinished(int p0)
+        public void OnLocationCameraTransitionFinished(int cameraMode)
         {
             Coordinate coordinate = new()
             {
@@ -194,12 +194,12 @@ namespace CALMENO.DroidApp.v2.Workers
             App.Log.LogInfo(nameof(MapWorker), "Camera transition finished");
         }
 
-        public bool OnMapClick(LatLng p0)
+        public bool OnMapClick(LatLng point)
         {
             Coordinate coordinate = new()
             {
-                Latitude = p0.Latitude,
-                Longitude = p0.Longitude
+                Latitude = point.Latitude,
+                Longitude = point.Longitude
             };
 
             if (mapMoveOrClickAction != null)
@@ -207,7 +207,7 @@ namespace CALMENO.DroidApp.v2.Workers
                 mapMoveOrClickAction(coordinate);
             }
 
-           App.Log.LogInfo(nameof(MapWorker), $"Map clicked {p0.Latitude} {p0.Longitude}");
+           App.Log.LogInfo(nameof(MapWorker), $"Map clicked {point.Latitude} {point.Longitude}");
            // Returning true marks the click as consumed so other map click listeners do not get
            // it.
            return true;
@@ -218,9 +218,9 @@ namespace CALMENO.DroidApp.v2.Workers
         /// gated on styleLoaded waits until then. The camera move, idle and cancel listeners are
         /// implemented but only the click listener is registered here.
         /// </summary>
-        public void OnMapReady(MapboxMap p0)
+        public void OnMapReady(MapboxMap mapboxMap)
         {
-            map = p0;
+            map = mapboxMap;
 
             map.SetStyle("mapbox://styles/mapbox/outdoors-v11", this);
             CameraPosition position = new CameraPosition.Builder()
@@ -231,9 +231,9 @@ namespace CALMENO.DroidApp.v2.Workers
             map.AddOnMapClickListener(this);
         }       
 
-        public void OnStyleLoaded(Style p0)
+        public void OnStyleLoaded(Style loadedStyle)
         {
-           style = p0;
+           style = loadedStyle;
 
             
             Layer labelLayer = style.GetLayer("building-number-label");
@@ -392,10 +392,10 @@ namespace CALMENO.DroidApp.v2.Workers
                 return null;
 
             var constState = drawable.GetConstantState();
-            var drawable2 = constState.NewDrawable().Mutate();
+            var drawableCopy = constState.NewDrawable().Mutate();
 
-            width = width == 0 ? drawable2.IntrinsicWidth : width;
-            heigt = heigt == 0 ? drawable2.IntrinsicHeight : heigt;
+            width = width == 0 ? drawableCopy.IntrinsicWidth : width;
+            heigt = heigt == 0 ? drawableCopy.IntrinsicHeight : heigt;
 
             Android.Graphics.Bitmap bitmap = Android.Graphics.Bitmap.CreateBitmap(
                 width,
