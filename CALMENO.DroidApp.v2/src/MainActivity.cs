@@ -193,7 +193,7 @@ namespace CALMENO.DroidApp.v2
                 {
                     rButtonFav = false;
                     rButtonSearch = false;
-                    ((ImageView)rButton).SetImageDrawable(Resources.GetDrawable(Resource.Drawable.EXIt, null));
+                    rButton.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.EXIt, null));
                     rButton.Visibility = ViewStates.Visible;
                     // Logoff runs only after the user confirms the dialog.
                     rButtonAction = () =>
@@ -243,7 +243,7 @@ namespace CALMENO.DroidApp.v2
                 {
                     rButtonFav = false;
                     rButtonSO = false;
-                    ((ImageView)rButton).SetImageDrawable(Resources.GetDrawable(Resource.Drawable.Search, null));
+                    rButton.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.Search, null));
                     rButton.Visibility = ViewStates.Visible;
                     rButtonAction = () =>
                     {

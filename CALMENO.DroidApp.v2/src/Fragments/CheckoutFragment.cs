@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
 using AndroidX.CardView.Widget;
-using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using CALMENO.ClassLibrary;
 using CALMENO.ClassLibrary.Enums;
@@ -217,7 +216,7 @@ namespace CALMENO.DroidApp.v2.Fragments {
             HideRightButton = true;
             this.Title = "Оформление заказа";
             if (Timeout) {
-                ((FragmentActivity)ParentActivity).SupportFragmentManager.PopBackStack();
+                ParentActivity.SupportFragmentManager.PopBackStack();
                 return;
             }
             SyncAndSet();
@@ -399,7 +398,7 @@ namespace CALMENO.DroidApp.v2.Fragments {
                             App.Store.SelectedSelfAddressId = i;
                             SetAddressBlock();
                         });
-                        modal.Show(((FragmentActivity)ParentActivity).SupportFragmentManager , modal.Tag);
+                        modal.Show(ParentActivity.SupportFragmentManager , modal.Tag);
                     };
                 } else {
                     selectAddressTitle.Text = "Адрес доставки";

@@ -39,7 +39,7 @@ namespace CALMENO.DroidApp.v2.Views
             paint.SetARGB(color.A, color.R, color.G, color.B);
             // A line width of 1 dp converted to pixels keeps the stroke thickness the same across
             // screen densities.
-            paint.StrokeWidth = (float)GUI.ConvertDpToPixels(1);
+            paint.StrokeWidth = GUI.ConvertDpToPixels(1);
         }
         protected override void OnDraw(Canvas canvas)
         {
