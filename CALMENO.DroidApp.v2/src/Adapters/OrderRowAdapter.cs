@@ -105,8 +105,7 @@ namespace CALMENO.DroidApp.v2.Adapters
             // The second badge is always hidden here.
             status2.Visibility = ViewStates.Gone;
             // Throws if the order's address is null.
-            string address = order.address.Trim();
-            addressET.Text = address;
+            addressET.Text = order.address.Trim();
             itemcount.Text = $"{order.ItemCount} товаров";
             ordersum.Text = $"{order.allsum} ₽";
 

@@ -309,8 +309,7 @@ namespace CALMENO.DroidApp.v2.Fragments
                     App.Store.BonusDebit.ToString(),"Бонусы",
                     (input =>
                     {
-                        var v = input.Str2Int();
-                        App.Store.BonusDebit = v;
+                        App.Store.BonusDebit = input.Str2Int();
                         bonusSlider.Value = App.Store.BonusDebit;
                         SetBlocks();
                         SetDynamicTexts();

@@ -118,8 +118,7 @@ namespace CALMENO.DroidApp.v2.Modals
             EditText address = inflatedView.FindViewById<EditText>(Resource.Id.manageorderorderaddress);
             // Trim throws if address is null, so the order data is expected to always carry an
             // address.
-            string addrStr = orderDetails.address.Trim();
-            address.Text = addrStr;
+            address.Text = orderDetails.address.Trim();
 
             TextView dateselected = inflatedView.FindViewById<TextView>(Resource.Id.manageorderorderdeliverydate);
             // The delivery line is the day and month followed by the interval text, for example

@@ -166,9 +166,7 @@ namespace CALMENO.DroidApp.v2.Modals
 
                     // If SearchProducts throws, the spinner is never hidden, because Hide is
                     // called only on the paths below.
-                    List<Product> r = await App.Store.SearchProducts(searchtext);
-
-                    results = r;
+                    results = await App.Store.SearchProducts(searchtext);
 
                     if (results != null && results.Count > 0)
                     {

@@ -64,16 +64,14 @@ namespace CALMENO.DroidApp.v2.Static
         /// </summary>
         public static int ConvertPixelsToDp(float pixelValue)
         {
-            var dp = (int)(pixelValue / Display.Density);
-            return dp;
+            return (int)(pixelValue / Display.Density);
         }
         /// <summary>
         /// Adds 0.5 before truncation to round; with density 2.75, 4 dp gives 11 px.
         /// </summary>
         public static int ConvertDpToPixels(float dpValue)
         {
-            var px = (int)(dpValue * (Display.Density) + 0.5f);
-            return px;
+            return (int)(dpValue * (Display.Density) + 0.5f);
         }
 
         /// <summary>
@@ -88,9 +86,7 @@ namespace CALMENO.DroidApp.v2.Static
             textView.Typeface = tf;
            
             textView.Paint.GetTextBounds(text, 0, text.Length, bounds);
-            int width = bounds.Width();
-
-            return width;
+            return bounds.Width();
 
         }
         /// <summary>
