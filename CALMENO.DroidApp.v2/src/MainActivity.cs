@@ -636,11 +636,11 @@ namespace CALMENO.DroidApp.v2
 
         protected override void OnActivityResult(int requestCode, Result resultVal, Intent data)
         {
-            // 10 carries a voice recognition result and 1001 the photo picked by
+            // VOICE carries a voice recognition result and IMAGE the photo picked by
             // StartImageSelectionIntent. Other codes only reach base.
             switch (requestCode)
             {
-                case 10:
+                case Constants.VOICE:
                 {
                     if (resultVal == Result.Ok)
                     {
@@ -668,7 +668,7 @@ namespace CALMENO.DroidApp.v2
                     }
                     break;
                 }
-                case 1001:
+                case Constants.IMAGE:
                 {
                     if (resultVal == Result.Ok && data.Data != null) {
                         try
@@ -720,13 +720,13 @@ namespace CALMENO.DroidApp.v2
 
         public void StartImageSelectionIntent()
         {
-            // This replaces the activity's Intent property. Request code 1001 must match
+            // This replaces the activity's Intent property. The request code IMAGE must match
             // OnActivityResult.
             Intent = new Intent();
             Intent.SetType("image/*");
             Intent.SetAction(Intent.ActionGetContent);
             Intent.PutExtra("return-data", true);
-            StartActivityForResult(Intent.CreateChooser(Intent, "Выбрать фото"), 1001);
+            StartActivityForResult(Intent.CreateChooser(Intent, "Выбрать фото"), Constants.IMAGE);
         }
 
         public string GetPathToImage(Android.Net.Uri uri)

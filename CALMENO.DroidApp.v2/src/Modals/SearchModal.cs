@@ -216,9 +216,9 @@ namespace CALMENO.DroidApp.v2.Modals
 
                 voiceIntent.PutExtra(Android.Speech.RecognizerIntent.ExtraLanguage, locale.ToString());
 
-                // The result for request code 10 is handled outside this class, which is expected
-                // to fill App.VoiceToTextLastResult and call the stored action.
-                Activity.StartActivityForResult(voiceIntent, 10);
+                // The result for request code VOICE is handled outside this class, which is
+                // expected to fill App.VoiceToTextLastResult and call the stored action.
+                Activity.StartActivityForResult(voiceIntent, Constants.VOICE);
             }
             catch (Exception ex)
             {

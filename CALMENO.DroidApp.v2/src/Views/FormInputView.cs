@@ -307,8 +307,8 @@ namespace CALMENO.DroidApp.v2.Views
         {
             if (e.Action == Android.Views.KeyEventActions.Down)
             {
-                // Besides Enter, raw key code 160 is accepted as well.
-                if (keyCode == Android.Views.Keycode.Enter || (int)keyCode == 160)
+                // Besides Enter, the numeric keypad's Enter is accepted as well.
+                if (keyCode == Android.Views.Keycode.Enter || keyCode == Android.Views.Keycode.NumpadEnter)
                 {
                     if (EnterPressed != null)
                     {

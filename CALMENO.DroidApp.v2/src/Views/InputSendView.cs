@@ -99,7 +99,7 @@ namespace CALMENO.DroidApp.v2.Views
         {
             if (e.Action == Android.Views.KeyEventActions.Down)
             {
-                if (keyCode == Android.Views.Keycode.Enter || (int)keyCode == 160)
+                if (keyCode == Android.Views.Keycode.Enter || keyCode == Android.Views.Keycode.NumpadEnter)
                 {
                     // Unlike the button path, this calls HideKeyboard with no view.
                     GUI.HideKeyboard();

@@ -145,8 +145,8 @@ namespace CALMENO.DroidApp.v2.Modals.Base
             if (dialog!=null)
             {
                 var bottomSheet = dialog.FindViewById(Resource.Id.design_bottom_sheet);
-                // A height of -1 is MATCH_PARENT, so the sheet can fill the screen.
-                bottomSheet.LayoutParameters.Height = -1;
+                // MatchParent lets the sheet fill the screen.
+                bottomSheet.LayoutParameters.Height = ViewGroup.LayoutParams.MatchParent;
 
                 Google.Android.Material.BottomSheet.BottomSheetBehavior behavior = (dialog as Google.Android.Material.BottomSheet.BottomSheetDialog).Behavior;
                 // The sheet peeks at the screen height less the offset; with an offset of 120 dp
