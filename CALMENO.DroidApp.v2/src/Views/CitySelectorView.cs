@@ -6,9 +6,9 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.CoordinatorLayout.Widget;
 using AndroidX.Core.Widget;
 using AndroidX.RecyclerView.Widget;
-using Com.Google.Android.Material.Button;
-using Com.Google.Android.Material.FloatingActionButton;
-using Com.Google.Android.Material.Tabs;
+using Google.Android.Material.Button;
+using Google.Android.Material.FloatingActionButton;
+using Google.Android.Material.Tabs;
 using Java.Lang;
 using System;
 

@@ -1,5 +1,6 @@
 // Stands in for Google.Android.Material.Card of the Material Components binding: the card view,
-// plus the Com.Google.Android.Material.* namespaces that the app imports without using a type.
+// plus the Button, FloatingActionButton and Tabs namespaces that the app imports without using a
+// type.
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -19,17 +20,17 @@ namespace Google.Android.Material.Card
 
 // CheckboxView and CitySelectorView import these namespaces but use none of their types; an
 // internal type is enough for the namespace to exist in this assembly's metadata.
-namespace Com.Google.Android.Material.Button
+namespace Google.Android.Material.Button
 {
     internal static class ImportOnly { }
 }
 
-namespace Com.Google.Android.Material.FloatingActionButton
+namespace Google.Android.Material.FloatingActionButton
 {
     internal static class ImportOnly { }
 }
 
-namespace Com.Google.Android.Material.Tabs
+namespace Google.Android.Material.Tabs
 {
     internal static class ImportOnly { }
 }
